@@ -1,0 +1,29 @@
+using NFeModelo55Emissor.Shared.Extensions;
+using NFeModelo55Emissor.Tecnospeed.Config;
+using NFeModelo55Emissor.Tecnospeed.ValueObjects;
+
+namespace NFeModelo55Emissor.Tecnospeed.Commands
+{
+    public class BaixarNFe : Integracao<string>
+    {
+        private ArquivoNFe _arquivo;
+        public BaixarNFe(Configuracao configuracao, string chave) : base(configuracao)
+        {
+            // The key is only checked for format. Its notifications are not added here, so a bad
+            // key does not stop Executar.
+            _arquivo = new ArquivoNFe(chave);
+        }
+
+        internal override string Executar()
+        {
+            if (Valid)
+            {
+                // The first two digits of the 44-digit key are the issuing state's code. They are
+                // passed as the UF argument of the query.
+                var fu = _arquivo.Chave.Substring(0, 2);
+                return SpdNFe.Instance().NFe.ConsultarDistribuicaoDFeChave(fu, Configuracao.Emitente.CNPJ, _arquivo.Chave);
+            }
+            return "";
+        }
+    }
+}

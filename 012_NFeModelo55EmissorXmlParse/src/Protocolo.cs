@@ -1,0 +1,36 @@
+using System;
+using System.Xml;
+
+namespace NFeModelo55Emissor.Xml.Parse
+{
+    /// <summary>
+    /// Reads one authorization protocol. Fields stay null or MinValue when infProt is absent.
+    /// </summary>
+    public class Protocolo : Parse
+    {
+        public Protocolo(string xml) : base(xml) { }
+
+        protected override void parse()
+        {
+            var n = Document.SelectSingleNode("/nfe:protNFe/nfe:infProt", NamespaceManager);
+            if(n != null)
+            {
+                // The "NFe" prefix makes the key comparable to the infNFe Id. A missing chNFe
+                // still yields "NFe".
+                Chave = string.Format("NFe{0}", getInnerText(n, "./nfe:chNFe"));
+                Data = getInnerValue(n, "./nfe:dhRecbto", DateTime.MinValue);
+                Numero = getInnerText(n, "./nfe:nProt");
+                Digest = getInnerText(n, "./nfe:digVal");
+                Status = getInnerText(n, "./nfe:cStat");
+                Motivo = getInnerText(n, "./nfe:xMotivo");
+            }
+        }
+
+        public string Chave { get; private set; }
+        public DateTime Data { get; private set; }
+        public string Numero { get; private set; }
+        public string Digest { get; private set; }
+        public string Status { get; private set; }
+        public string Motivo { get; private set; }
+    }
+}
