@@ -1,0 +1,6 @@
+namespace NFeModelo55Emissor.Shared.Commands
+{
+    public interface ICommand
+    {
+    }
+}
