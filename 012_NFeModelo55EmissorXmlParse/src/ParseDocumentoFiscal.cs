@@ -192,6 +192,7 @@ namespace NFeModelo55Emissor.Xml.Parse
         Custom = 0x20,
         Evento = 0x40,
         Distribuicao = 0x80,
-        Inutilizacao = 0x100
+        Inutilizacao = 0x100,
+        NFCe = 0x200
     }
 }

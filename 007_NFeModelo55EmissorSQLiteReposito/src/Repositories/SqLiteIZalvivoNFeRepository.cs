@@ -87,7 +87,7 @@ namespace NFeModelo55Emissor.SQLiteRepository.Repositories
                                 StatusCancelamento = @StatusCancelamento,
                                 MotivoCancelamento = @MotivoCancelamento,
                                 ProtocoloCancelamento = @ProtocoloCancelamento
-                            WHERE Chave = @chave", nfe);
+                            WHERE Chave = @Chave", nfe);
                     }
                 }
             }
