@@ -212,6 +212,7 @@ namespace NFeModelo55Emissor.Wpf
         {
             ucEnvioNotasFiscais.SetWindowHeigth(e.NewSize.Height);
             ucEnvioCCe.SetWindowHeigth(e.NewSize.Height);
+            ucInutilizacao.SetWindowHeigth(e.NewSize.Height);
         }
 
         private void Window_Closing(object sender, CancelEventArgs e)

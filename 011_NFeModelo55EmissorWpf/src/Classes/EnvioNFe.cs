@@ -20,7 +20,7 @@ namespace NFeModelo55Emissor.Wpf.Classes
             Cnpj = cnpj;
             PedidoId = pedidoId;
             XmlEnviado = xml;
-            StatusNota = eStatusNota.Criada;
+            StatusNota = eStatusNota.NaoEnviada;
         }
 
         public string Cnpj { get; private set; }
@@ -53,7 +53,7 @@ namespace NFeModelo55Emissor.Wpf.Classes
 
                     var integracao = new IntegracaoNFe(PedidoId, Chave, XmlRecebido);
 
-                    integracao.EnviarXmlNFe(Utils.NomeArquivo(StatusNota, Chave), StatusNota == eStatusNota.NFeAutorizada ? eAcao.PrimeiroEnvio : eAcao.AtualizacaoStatus);
+                    integracao.EnviarXmlNFe(Utils.NomeArquivo(StatusNota, Chave), StatusNota == eStatusNota.Aceita ? eAcao.RespostaNFe : eAcao.Rejeicao);
                 }
                 else if (retorno.Notificacoes != null && retorno.Notificacoes.Count() > 0) {
                     var notif = new StringBuilder();
@@ -106,19 +106,19 @@ namespace NFeModelo55Emissor.Wpf.Classes
             Chave = nota.Chave.Replace("NFe", "");
 
             if (evento.Dados.StatusLote == StatusLote.Rejeitado) {
-                StatusNota = eStatusNota.LoteRejeitado;
+                StatusNota = eStatusNota.ErroLote;
                 Status = evento.Dados.StatusLote.ToString();
                 Motivo = evento.Dados.Motivo;
             }
             else if (verificaDuplicidade && nota.Status == "539") {
-                StatusNota = eStatusNota.Rejeitada;
+                StatusNota = eStatusNota.Recusada;
                 Status = nota.Status;
                 Motivo = nota.Motivo;
                 trataDuplicidade(nota.Motivo);
             }
             else {
                 // Only code 100 counts as authorized; every other code is treated as rejected.
-                StatusNota = nota.Status == "100" ? eStatusNota.NFeAutorizada : eStatusNota.Rejeitada;
+                StatusNota = nota.Status == "100" ? eStatusNota.Aceita : eStatusNota.Recusada;
                 Status = nota.Status;
                 Motivo = nota.Motivo;
             }
@@ -149,7 +149,7 @@ namespace NFeModelo55Emissor.Wpf.Classes
                     Chave = match.Groups["chave"].Value;
                     Status = "100";
                     Motivo = "Autorizado o uso da NF-e";
-                    StatusNota = eStatusNota.NFeAutorizada;
+                    StatusNota = eStatusNota.Aceita;
                 }
                 else {
                     consultaRecibo(config, match);

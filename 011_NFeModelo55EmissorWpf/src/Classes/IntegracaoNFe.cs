@@ -151,7 +151,7 @@ namespace NFeModelo55Emissor.Wpf.Classes
                 var bytes = File.ReadAllBytes(danfe);
 
                 if (bytes != null && bytes.Length > 0) {
-                    Upload = new UploadNota(_urlGerenciadorNotas, PedidoId, Convert.ToBase64String(bytes), $"Danfe{chave}.pdf", eTipo.Danfe, eAcao.Danfe);
+                    Upload = new UploadNota(_urlGerenciadorNotas, PedidoId, Convert.ToBase64String(bytes), $"Danfe{chave}.pdf", eTipo.BASE64, eAcao.DANFE);
 
                     enviarInfoNFe(Upload);
                 }
@@ -164,7 +164,7 @@ namespace NFeModelo55Emissor.Wpf.Classes
 
         public void EnviarXmlNFe(string nomeArquivo, eAcao acao) {
             // The XML is HTML-encoded before upload.
-            Upload = new UploadNota(_urlGerenciadorNotas, PedidoId, HttpUtility.HtmlEncode(Xml), nomeArquivo, eTipo.Nfe, acao);
+            Upload = new UploadNota(_urlGerenciadorNotas, PedidoId, HttpUtility.HtmlEncode(Xml), nomeArquivo, eTipo.HTMLENCODED, acao);
 
             enviarInfoNFe(Upload);
         }

@@ -18,7 +18,7 @@ namespace NFeModelo55Emissor.Wpf.Classes
             try {
                 _parse = new ParseDocumentoFiscal(xml);
 
-                if (_parse.TipoDocFiscal == eTipoDocumentoFiscal.NFe && _parse.NFes.Count == 1) {
+                if (_parse.TipoDocFiscal == eTipoDocumentoFiscal.Nota && _parse.NFes.Count == 1) {
                     NFe = _parse.NFes[0];
                     Numero = NFe.InfNFe.Numero;
                     Serie = NFe.InfNFe.Serie;

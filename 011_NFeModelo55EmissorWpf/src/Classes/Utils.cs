@@ -133,10 +133,10 @@ namespace NFeModelo55Emissor.Wpf.Classes
             chave = rx.Replace(chave, "");
             switch (status)
             {
-                case eStatusNota.Autorizado: return $"NFe{chave}.xml";
-                case eStatusNota.Cancelado: return $"Canc{chave}.xml";
-                case eStatusNota.Rejeitado: return $"Rej{chave}.xml";
-                case eStatusNota.Erro: return $"Err{chave}.xml";
+                case eStatusNota.Aceita: return $"NFe{chave}.xml";
+                case eStatusNota.Cancelada: return $"Canc{chave}.xml";
+                case eStatusNota.Recusada: return $"Rej{chave}.xml";
+                case eStatusNota.ErroLote: return $"Err{chave}.xml";
                 default: return "NFe.xml";
             }
         }

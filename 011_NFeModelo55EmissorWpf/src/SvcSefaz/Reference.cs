@@ -15,7 +15,7 @@ namespace NFeModelo55Emissor.Wpf.SvcSefaz {
         Rejeitado = 2,
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
-        Finalizado = 3,
+        Processando = 3,
     }
 
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]

@@ -1,5 +1,6 @@
 using NFeModelo55Emissor.Wpf.Classes;
 using NFeModelo55Emissor.Wpf.Dialogs;
+using NFeModelo55Emissor.Wpf.Windows;
 using System;
 using System.IO;
 using System.Text.RegularExpressions;

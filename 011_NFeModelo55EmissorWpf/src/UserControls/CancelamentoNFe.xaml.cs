@@ -53,7 +53,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
             // Without a selected CNPJ the dialog opens in its default folder.
             if (cbCnpj.SelectedIndex >= 0)
             {
-                Configuracao cfg = Utils.GetConfiguracao(cbCnpj.Text);
+                NFeModelo55Emissor.ClientData.Entities.Configuracao cfg = Utils.GetConfiguracao(cbCnpj.Text);
                 dialog.InitialDirectory = System.IO.Path.Combine(cfg.Diretorio, "GuardaNFe");
             }
             dialog.DefaultExt = defaultExt;
@@ -90,7 +90,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
             // reversing the order would leave PedidoId empty and skip the upload after cancelling.
             _pedido.Clear();
 
-            if (parse.TipoDocFiscal == eTipoDocumentoFiscal.NFE || parse.TipoDocFiscal == eTipoDocumentoFiscal.NFCE)
+            if (parse.TipoDocFiscal == eTipoDocumentoFiscal.NotaAutorizada || parse.TipoDocFiscal == eTipoDocumentoFiscal.NFCe)
             {
                 InfNFe nfe = parse.NFes[0].InfNFe;
 
@@ -101,9 +101,9 @@ namespace NFeModelo55Emissor.Wpf.UserControls
                 tbEmail.Text = nfe.Destinatario.Email;
                 // The cancel button is enabled only for NFC-e here, so an NF-e found through the
                 // service stays read-only.
-                btnCancelar.IsEnabled = tbJustificativa.IsEnabled = parse.TipoDocFiscal == eTipoDocumentoFiscal.NFCE;
+                btnCancelar.IsEnabled = tbJustificativa.IsEnabled = parse.TipoDocFiscal == eTipoDocumentoFiscal.NFCe;
 
-                if (parse.TipoDocFiscal == eTipoDocumentoFiscal.NFCE)
+                if (parse.TipoDocFiscal == eTipoDocumentoFiscal.NFCe)
                 {
                     tbProtocolo.Text = nfe.Protocolo;
                 }
@@ -180,7 +180,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
         private void buscaZalvivoRepositorio()
         {
             SqLiteIZalvivoNFeRepository repo = new SqLiteIZalvivoNFeRepository();
-            ZalvivoNFe nota = null;
+            NFeModelo55Emissor.ClientData.Entities.ZalvivoNFe nota = null;
 
             if (_rxchave.IsMatch(tbxChave.Text))
             {
@@ -244,7 +244,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
             ParseDocumentoFiscal parseEvento = new ParseDocumentoFiscal(evento.Dados);
 
             // Any other document type in the response leaves the message area unchanged.
-            if (parseEvento.TipoDocFiscal == eTipoDocumentoFiscal.CANCELAMENTO)
+            if (parseEvento.TipoDocFiscal == eTipoDocumentoFiscal.Evento)
             {
                 InfEvento retEvento = parseEvento.Evento.Retorno;
 
@@ -268,11 +268,11 @@ namespace NFeModelo55Emissor.Wpf.UserControls
                     if (_pedido.PedidoId != Guid.Empty)
                     {
                         IntegracaoNFe integracao = new IntegracaoNFe(_pedido.PedidoId, tbChave.Text, evento.Dados);
-                        integracao.EnviarXmlNFe(Utils.NomeArquivo(eStatusNota.Cancelado, tbChave.Text), eAcao.StatusNotaUpload);
+                        integracao.EnviarXmlNFe(Utils.NomeArquivo(eStatusNota.Cancelada, tbChave.Text), eAcao.Cancelamento);
                     }
 
                     SqLiteIZalvivoNFeRepository repo = new SqLiteIZalvivoNFeRepository();
-                    ZalvivoNFe nota = repo.Get(tbChave.Text);
+                    NFeModelo55Emissor.ClientData.Entities.ZalvivoNFe nota = repo.Get(tbChave.Text);
 
                     // The local record is updated only if the key exists in the repository;
                     // otherwise only the message is shown.

@@ -5,6 +5,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
     using NFeModelo55Emissor.ZalroRen;
     using NFeModelo55Emissor.SQLiteRepository.Repositories;
     using NFeModelo55Emissor.Wpf.Classes;
+    using Utils = NFeModelo55Emissor.Wpf.Classes.Utils;
     using NFeModelo55Emissor.Wpf.SvcSefaz;
     using NFeModelo55Emissor.Xml.Parse;
     using Forms = System.Windows.Forms;
@@ -138,7 +139,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
                         if (ret.Sucesso)
                         {
                             var parse = new ParseDocumentoFiscal(ret.Dados);
-                            if (parse.TipoDocFiscal == eTipoDocumentoFiscal.RetEnvEvento)
+                            if (parse.TipoDocFiscal == eTipoDocumentoFiscal.Evento)
                             {
                                 item.XmlRecebido = ret.Dados;
                                 item.Status = parse.Evento.Retorno.Status;
@@ -152,7 +153,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
                                         var ig = new IntegracaoNFe(item.Pedido.PedidoId, item.Chave, item.XmlRecebido);
                                         // The 0# format pads the sequence to two digits: key K
                                         // with sequence 1 becomes CCeK.01.xml.
-                                        ig.EnviarXmlNFe(String.Format("CCe{0}.{1:0#}.xml", item.Chave, item.Sequencia), eAcao.Efetivar);
+                                        ig.EnviarXmlNFe(String.Format("CCe{0}.{1:0#}.xml", item.Chave, item.Sequencia), eAcao.CartaCorrecao);
                                     }
 
                                     // Skips PDF generation when a file with this name already

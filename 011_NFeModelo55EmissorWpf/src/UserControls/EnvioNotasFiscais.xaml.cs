@@ -169,14 +169,14 @@ namespace NFeModelo55Emissor.Wpf.UserControls
 
                         // The DANFE is forwarded before the buyer is emailed, and both happen only
                         // for authorized notes.
-                        if (enviarNFe.StatusNota == eStatusNota.Autorizada)
+                        if (enviarNFe.StatusNota == eStatusNota.Aceita)
                         {
                             IntegracaoNFe integracaoNFe = new IntegracaoNFe(enviarNFe.PedidoId, enviarNFe.Chave, enviarNFe.XmlRecebido);
                             integracaoNFe.EnviarDanfe();
                             notaFiscal.DanfeEnviado = true;
                         }
 
-                        if (enviarNFe.StatusNota == eStatusNota.Autorizada)
+                        if (enviarNFe.StatusNota == eStatusNota.Aceita)
                         {
                             SefazClient client = Utils.GetSefazClient();
                             client.EnvioEmailNFe(config, enviarNFe.Chave, notaFiscal.NFe.InfNFe.Destinatario.Email);

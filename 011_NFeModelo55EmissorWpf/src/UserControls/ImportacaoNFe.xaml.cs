@@ -3,6 +3,7 @@ using NFeModelo55Emissor.Zalvivo;
 using NFeModelo55Emissor.ZalroRen;
 using NFeModelo55Emissor.Shared.Entities;
 using NFeModelo55Emissor.Wpf.Classes;
+using Utils = NFeModelo55Emissor.Wpf.Classes.Utils;
 using NFeModelo55Emissor.Wpf.SvcSefaz;
 using NFeModelo55Emissor.Wpf.Windows;
 using NFeModelo55Emissor.Xml.Parse;
@@ -61,7 +62,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
 				if (arquivo.EndsWith(".7z"))
 				{
 					var path = Path.GetDirectoryName(arquivo);
-					var decompress = _7zLib.SevenZip.Decompress(arquivo, path);
+					var decompress = NFeModelo55Emissor.Compression.Compression.SevenZip.Decompress(arquivo, path);
 
 					if (decompress)
 					{
@@ -102,7 +103,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
 			{
 				var parse = new ParseDocumentoFiscal(retorno.Dados);
 
-				if (parse.TipoDocFiscal == eTipoDocumentoFiscal.enfeEvento)
+				if (parse.TipoDocFiscal == eTipoDocumentoFiscal.Evento)
 				{
 					msgSucesso(String.Format("{0} - {1}", parse.Evento.Retorno.Status, parse.Evento.Retorno.Motivo));
 				}
@@ -118,11 +119,11 @@ namespace NFeModelo55Emissor.Wpf.UserControls
 
 			switch (_parse.TipoDocFiscal)
 			{
-				case eTipoDocumentoFiscal.enfeNotaFiscal:
+				case eTipoDocumentoFiscal.NotaAutorizada:
 					integracaoNFe();
 					break;
 
-				case eTipoDocumentoFiscal.enfeEvento:
+				case eTipoDocumentoFiscal.Evento:
 					integracaoEvento();
 					break;
 			}
@@ -187,11 +188,11 @@ namespace NFeModelo55Emissor.Wpf.UserControls
 
 			switch (_parse.TipoDocFiscal)
 			{
-				case eTipoDocumentoFiscal.enfeNotaFiscal:
+				case eTipoDocumentoFiscal.NotaAutorizada:
 					reimprimirDanfe();
 					break;
 
-				case eTipoDocumentoFiscal.enfeEvento:
+				case eTipoDocumentoFiscal.Evento:
 					reimprimirCCe();
 					break;
 			}
@@ -229,8 +230,8 @@ namespace NFeModelo55Emissor.Wpf.UserControls
 
 				switch (_parse.TipoDocFiscal)
 				{
-					case eTipoDocumentoFiscal.enfeNotaFiscal: formNFe(); break;
-					case eTipoDocumentoFiscal.enfeEvento:
+					case eTipoDocumentoFiscal.NotaAutorizada: formNFe(); break;
+					case eTipoDocumentoFiscal.Evento:
 						// Only approved events fill the form; otherwise the status and reason are
 						// shown and every button stays disabled.
 						if (Utils.EventoHomologado(_parse.Evento.Retorno)) { formEvento(); }
@@ -284,14 +285,14 @@ namespace NFeModelo55Emissor.Wpf.UserControls
 						// 110111 is the cancellation event and 110110 the correction letter; any
 						// other event type is ignored.
 						case "110111":
-							integracaoNFe.EnviarXmlNFe(Utils.NomeArquivo(WebApiClient.Commands.eStatusNota.NFeCancelada, _parse.Evento.Retorno.Chave), WebApiClient.Commands.eAcao.enfeEnvioEventoCancelamento);
+							integracaoNFe.EnviarXmlNFe(Utils.NomeArquivo(WebApiClient.Commands.eStatusNota.Cancelada, _parse.Evento.Retorno.Chave), WebApiClient.Commands.eAcao.Cancelamento);
 							msgSucesso(String.Format("Os dados do cancelamento da nota fiscal {0} foram enviados com sucesso ao servidor de NF-e!", _parse.Evento.Retorno.Chave));
 						break;
 
 						case "110110":
 							// The sequence is padded to two digits, e.g. sequence 3 gives
 							// "CCe<key>.03.xml".
-							integracaoNFe.EnviarXmlNFe(String.Format(@"CCe{0}.{1:0#}.xml", _parse.Evento.Retorno.Chave, _parse.Evento.Retorno.Sequencia), WebApiClient.Commands.eAcao.enfeEnvioEventoCartaCorrecao);
+							integracaoNFe.EnviarXmlNFe(String.Format(@"CCe{0}.{1:0#}.xml", _parse.Evento.Retorno.Chave, _parse.Evento.Retorno.Sequencia), WebApiClient.Commands.eAcao.CartaCorrecao);
 							msgSucesso(String.Format("Os dados da carta de correção da nota fiscal {0} foram enviados com sucesso ao servidor de NF-e!", _parse.Evento.Retorno.Chave));
 						break;
 					}
@@ -315,7 +316,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
 			{
 				var integracaoNFe = new IntegracaoNFe(pedidos[0].PedidoId, infNFe.Chave, _parse.Xml);
 
-				integracaoNFe.EnviarXmlNFe(Utils.NomeArquivo(WebApiClient.Commands.eStatusNota.NFeEnviada, infNFe.Chave), WebApiClient.Commands.eAcao.enfeEnvioNFe);
+				integracaoNFe.EnviarXmlNFe(Utils.NomeArquivo(WebApiClient.Commands.eStatusNota.Aceita, infNFe.Chave), WebApiClient.Commands.eAcao.RespostaNFe);
 
 				// The XML is sent before the DANFE, and a DANFE failure leaves the XML already
 				// sent.
@@ -370,10 +371,10 @@ namespace NFeModelo55Emissor.Wpf.UserControls
 			btnImprimir.IsEnabled =
 			tbJustificativa.IsEnabled =
 			btnIntegrar.IsEnabled =
-			btnCancelar.IsEnabled = _parse.TipoDocFiscal == eTipoDocumentoFiscal.enfeNotaFiscal;
-			btnEmail.IsEnabled = !String.IsNullOrEmpty(infNFe.Destinatario.Email) && _parse.TipoDocFiscal == eTipoDocumentoFiscal.enfeNotaFiscal;
+			btnCancelar.IsEnabled = _parse.TipoDocFiscal == eTipoDocumentoFiscal.NotaAutorizada;
+			btnEmail.IsEnabled = !String.IsNullOrEmpty(infNFe.Destinatario.Email) && _parse.TipoDocFiscal == eTipoDocumentoFiscal.NotaAutorizada;
 
-			if (_parse.TipoDocFiscal == eTipoDocumentoFiscal.enfeNotaFiscal)
+			if (_parse.TipoDocFiscal == eTipoDocumentoFiscal.NotaAutorizada)
 			{
 				tbProtocolo.Text = infNFe.Protocolo;
 			}

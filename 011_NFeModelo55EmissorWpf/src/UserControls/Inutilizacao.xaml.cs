@@ -85,7 +85,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
                     foreach (string arquivo in Directory.GetFiles(diretorioProtocolos, "*.xml"))
                     {
                         var documentoFiscal = new NFeModelo55Emissor.Xml.Parse.ParseDocumentoFiscal(File.ReadAllText(arquivo));
-                        if (documentoFiscal.TipoDocFiscal == Xml.Parse.eTipoDocumentoFiscal.NF_INUTILIZACAO)
+                        if (documentoFiscal.TipoDocFiscal == Xml.Parse.eTipoDocumentoFiscal.Inutilizacao)
                         {
                             if (documentoFiscal.Inutilizacao != null)
                             {
@@ -125,8 +125,8 @@ namespace NFeModelo55Emissor.Wpf.UserControls
                     var documentoFiscal = new NFeModelo55Emissor.Xml.Parse.ParseDocumentoFiscal(data.Dados);
                     // The status and reason are shown only when the reply parses as a voiding
                     // return. Otherwise the history is still refreshed, with no message.
-                    if (documentoFiscal.TipoDocFiscal == Xml.Parse.eTipoDocumentoFiscal.NF_RETORNO_INUTILIZACAO)
-                        msgSucesso(string.Format("{0} - {1}", documentoFiscal.Evento.Retorno.Status, documentoFiscal.Evento.Retorno.Motivo));
+                    if (documentoFiscal.TipoDocFiscal == Xml.Parse.eTipoDocumentoFiscal.Inutilizacao)
+                        msgSucesso(string.Format("{0} - {1}", documentoFiscal.Inutilizacao.Status, documentoFiscal.Inutilizacao.Motivo));
 
                     getHistorico(cbCnpj.Text);
                     // The fields are cleared only on success, so after an error the same values

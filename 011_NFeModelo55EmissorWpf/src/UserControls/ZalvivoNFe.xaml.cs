@@ -6,6 +6,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
     using NFeModelo55Emissor.SQLiteRepository;
     using NFeModelo55Emissor.SQLiteRepository.Repositories;
     using NFeModelo55Emissor.Wpf.Classes;
+    using Utils = NFeModelo55Emissor.Wpf.Classes.Utils;
     using NFeModelo55Emissor.Wpf.SvcSefaz;
     using NFeModelo55Emissor.Xml.Parse;
     using Forms = System.Windows.Forms;
@@ -21,7 +22,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
     /// </summary>
     public partial class ZalvivoNFe : UserControl
     {
-        private ImportacaoNFe _importacao;
+        private NFeModelo55Emissor.Zalvivo.ImportacaoNFe _importacao;
         ObservableCollection<Nota> _notas = new ObservableCollection<Nota>();
         ObservableCollection<Item> _itens = new ObservableCollection<Item>();
 
@@ -120,12 +121,12 @@ namespace NFeModelo55Emissor.Wpf.UserControls
         }
 
         /// <summary>
-        /// Sends only when the service reports the note as Gerada. Errors are reported here and
+        /// Sends only when the service reports the note as Aceita. Errors are reported here and
         /// never reach the caller.
         /// </summary>
         private void enviarEmail(EnvioNFe envio, InfoNFe nfe)
         {
-            if (envio.StatusNota == WebApiClient.Commands.eStatusNota.Gerada)
+            if (envio.StatusNota == WebApiClient.Commands.eStatusNota.Aceita)
             {
                 try
                 {
@@ -151,7 +152,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
         /// </summary>
         private void salvarNFe(EnvioNFe envio, InfoNFe nfe)
         {
-            if (envio.StatusNota == WebApiClient.Commands.eStatusNota.Gerada)
+            if (envio.StatusNota == WebApiClient.Commands.eStatusNota.Aceita)
             {
                 try
                 {
@@ -180,15 +181,15 @@ namespace NFeModelo55Emissor.Wpf.UserControls
         /// Fixed emitter data for the matriz; the import accepts it only when the selected CNPJ has
         /// the same digits.
         /// </summary>
-        private ImportacaoNFe importacaoMatriz()
+        private NFeModelo55Emissor.Zalvivo.ImportacaoNFe importacaoMatriz()
         {
-            return new ImportacaoNFe(this.tbDiretorio.Text, 0, "12345678000195", "111111111111", "EMPRESA EXEMPLO LTDA",
+            return new NFeModelo55Emissor.Zalvivo.ImportacaoNFe(this.tbDiretorio.Text, 0, "12345678000195", "111111111111", "EMPRESA EXEMPLO LTDA",
             "RUA EXEMPLO", "100A", "", "CENTRO", "00000000", "(00)0000-0000", 3556206, "Valinhos", 0, "SP", "4.00", 2);
         }
 
-        private ImportacaoNFe importacaoFilial()
+        private NFeModelo55Emissor.Zalvivo.ImportacaoNFe importacaoFilial()
         {
-            return new ImportacaoNFe(this.tbDiretorio.Text, 0, "12345678000276", "222222222222", "EMPRESA EXEMPLO LTDA",
+            return new NFeModelo55Emissor.Zalvivo.ImportacaoNFe(this.tbDiretorio.Text, 0, "12345678000276", "222222222222", "EMPRESA EXEMPLO LTDA",
             "RUA EXEMPLO", "100", "SALA 1", "CENTRO", "00000000", "(00)0000-0001", 3556206, "Valinhos", 0, "SP", "4.00", 2);
         }
 
