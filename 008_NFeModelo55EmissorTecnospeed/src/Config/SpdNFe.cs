@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using NFeX;
-using _7zLib;
+using NFeModelo55Emissor.Compression.Compression;
 
 namespace NFeModelo55Emissor.Tecnospeed.Config
 {
