@@ -51,7 +51,7 @@ namespace NFeModelo55Emissor.Wcf
             return new LoteDataContract
             {
                 Id = entity.Id,
-                StatusLote = entity.StatusLote,
+                StatusLote = (StatusLote)entity.StatusLote,
                 Motivo = entity.Motivo,
                 Recibo = entity.Recibo,
                 Xml = entity.Xml,
@@ -64,7 +64,8 @@ namespace NFeModelo55Emissor.Wcf
             RetornoDataContract<T> retorno = new RetornoDataContract<T>() { Sucesso = false };
             foreach (var notification in notifiable.Notifications)
             {
-                retorno.Notificacoes.Add(notification.Property, notification.Message);
+                if (!retorno.Notificacoes.ContainsKey(notification.Property))
+                    retorno.Notificacoes.Add(notification.Property, notification.Message);
             }
             return retorno;
         }
@@ -87,7 +88,9 @@ namespace NFeModelo55Emissor.Wcf
             {
                 try
                 {
-                    return retornarSucesso(_handler.Handle(cmd).Result);
+                    string retorno = _handler.Handle(cmd).Result;
+                    if (cmd.Valid)
+                        return retornarSucesso(retorno);
                 }
                 catch (Exception e)
                 {
@@ -104,7 +107,9 @@ namespace NFeModelo55Emissor.Wcf
             {
                 try
                 {
-                    return retornarSucesso(_handler.Handle(cmd).Result);
+                    string retorno = _handler.Handle(cmd).Result;
+                    if (cmd.Valid)
+                        return retornarSucesso(retorno);
                 }
                 catch (Exception e)
                 {
@@ -246,7 +251,9 @@ namespace NFeModelo55Emissor.Wcf
             {
                 try
                 {
-                    return retornarSucesso(_handler.Handle(cmd).Result);
+                    string retorno = _handler.Handle(cmd).Result;
+                    if (cmd.Valid)
+                        return retornarSucesso(retorno);
                 }
                 catch (Exception e)
                 {

@@ -88,7 +88,7 @@ namespace NFeModelo55Emissor.Sefaz.Commands {
 
         private bool xmlvalido() {
             // Flags test: true when either NFe or NFCe bit is set in TipoDocFiscal.
-            var nfe = (_docfiscal.TipoDocFiscal & (eTipoDocumentoFiscal.NFe | eTipoDocumentoFiscal.NFCe)) > 0;
+            var nfe = (_docfiscal.TipoDocFiscal & (eTipoDocumentoFiscal.Nota | eTipoDocumentoFiscal.NFCe)) > 0;
             // An event document is accepted only if at least one invoice still lacks a protocol.
             var cce = _docfiscal.TipoDocFiscal == eTipoDocumentoFiscal.Evento
                 && _docfiscal.NFes.Count(n => string.IsNullOrEmpty(n.InfNFe.Protocolo)) > 0;

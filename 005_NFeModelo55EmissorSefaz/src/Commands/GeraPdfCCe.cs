@@ -16,7 +16,7 @@ namespace NFeModelo55Emissor.Sefaz.Commands {
         }
 
         internal override string Executar() {
-            if (_docfiscal.TipoDocFiscal == eTipoDocumentoFiscal.ProcEvento) {
+            if (_docfiscal.TipoDocFiscal == eTipoDocumentoFiscal.Evento) {
                 var caminho = Path.Combine(SefazConfig.DiretorioSaida, "CartaCorrecao", $"CCe{_docfiscal.Evento.Retorno.Chave}.pdf");
                 // An existing PDF is reused without printing again.
                 if (File.Exists(caminho) || _tecnohandler.Handle(new ImprimirCCe(Configuracao, Xml, caminho)).Result) {

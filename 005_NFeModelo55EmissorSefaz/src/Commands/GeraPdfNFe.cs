@@ -14,7 +14,7 @@ namespace NFeModelo55Emissor.Sefaz.Commands {
         public GeraPdfNFe(SefazConfig sefazConfig, string xml) : base(sefazConfig, xml) { }
 
         internal override string Executar() {
-            if (_docfiscal.TipoDocFiscal == eTipoDocumentoFiscal.NFeProc) {
+            if (_docfiscal.TipoDocFiscal == eTipoDocumentoFiscal.NotaAutorizada) {
                 var caminho = Path.Combine(SefazConfig.DiretorioSaida, "Danfe", $"{_docfiscal.NFes.First().InfNFe.Chave}.pdf");
                 // An existing PDF is reused without printing again.
                 if (File.Exists(caminho) || _tecnohandler.Handle(new ImprimirDanfe(Configuracao, Xml, caminho)).Result) {

@@ -60,9 +60,12 @@ namespace NFeModelo55Emissor.Sefaz.Commands
 
         internal override string Executar()
         {
+            CancelarNFe cancelar = new CancelarNFe(Configuracao, Chave, Protocolo, Justificativa, Sequencia);
+            AddNotifications(cancelar);
+
             if (Valid)
             {
-                string retorno = _tecnohandler.Handle(new CancelarNFe(Configuracao, Chave, Protocolo, Justificativa, Sequencia)).Result;
+                string retorno = _tecnohandler.Handle(cancelar).Result;
 
                 SalvarXml($"Canc{Chave}.xml", retorno);
 
@@ -99,7 +102,7 @@ namespace NFeModelo55Emissor.Sefaz.Commands
                 ParseDocumentoFiscal parse = new ParseDocumentoFiscal(retorno);
                 // Only a successful event status, one starting with "1", is saved. Rejections are
                 // returned but not written to disk.
-                if (parse.TipoDocFiscal == eTipoDocumentoFiscal.RetEvento && parse.Evento.Retorno.Status.StartsWith("1"))
+                if (parse.TipoDocFiscal == eTipoDocumentoFiscal.Evento && parse.Evento.Retorno.Status.StartsWith("1"))
                 {
                     // When the recipient copy of the CCe exists in the XmlDestinatario folder, it
                     // replaces the raw response both in the saved file and in the return value.
@@ -179,18 +182,18 @@ namespace NFeModelo55Emissor.Sefaz.Commands
 
         private bool xmlvalido()
         {
-            // This is a bitwise flag test, so any type including the NFeProc flag counts as valid.
-            bool isValid = (_docfiscal.TipoDocFiscal & eTipoDocumentoFiscal.NFeProc) > 0;
-            bool isLote = _docfiscal.TipoDocFiscal == eTipoDocumentoFiscal.NFeCons && _docfiscal.Recibos.Count > 0;
+            // This is a bitwise flag test, so any type including the NotaAutorizada flag counts as valid.
+            bool isValid = (_docfiscal.TipoDocFiscal & eTipoDocumentoFiscal.NotaAutorizada) > 0;
+            bool isLote = _docfiscal.TipoDocFiscal == eTipoDocumentoFiscal.Recibo && _docfiscal.Recibos.Count > 0;
 
             return isValid || isLote;
         }
 
         private void consultarRecibo(Recibo rec)
         {
-            // Only the first receipt whose status is still Envio is queried. Once a status is set,
+            // Only the first receipt whose status is still Enviado is queried. Once a status is set,
             // the remaining receipts in the same pass are skipped.
-            if (EnvioStatus.StatusLote == eStatusLote.Envio)
+            if (EnvioStatus.StatusLote == eStatusLote.Enviado)
             {
                 Consulta consulta = new Consulta(_tecnohandler.Handle(new ConsultarReciboNFe(Configuracao, rec.Numero)).Result);
 
@@ -226,9 +229,9 @@ namespace NFeModelo55Emissor.Sefaz.Commands
 
         private bool xmlvalido()
         {
-            bool isValid = (_docfiscal.TipoDocFiscal & (eTipoDocumentoFiscal.NFe | eTipoDocumentoFiscal.NFeProc)) > 0;
+            bool isValid = (_docfiscal.TipoDocFiscal & (eTipoDocumentoFiscal.Nota | eTipoDocumentoFiscal.NotaAutorizada)) > 0;
             // A batch only qualifies while at least one invoice in it has no protocol yet.
-            bool isLote = _docfiscal.TipoDocFiscal == eTipoDocumentoFiscal.NFeCons && _docfiscal.NFes.Count(n => string.IsNullOrEmpty(n.InfNFe.Protocolo)) > 0;
+            bool isLote = _docfiscal.TipoDocFiscal == eTipoDocumentoFiscal.Lote && _docfiscal.NFes.Count(n => string.IsNullOrEmpty(n.InfNFe.Protocolo)) > 0;
 
             return isValid || isLote;
         }
@@ -241,6 +244,10 @@ namespace NFeModelo55Emissor.Sefaz.Commands
             EnvioStatus.StatusLote = consulta.Status == "104" ? eStatusLote.Processado : eStatusLote.Rejeitado;
             EnvioStatus.Motivo = consulta.Motivo;
             EnvioStatus.Xml = consulta.Xml;
+            foreach (var nfe in _docfiscal.NFes)
+            {
+                EnvioStatus.Notas.Add(new NotaInfo() { Chave = nfe.InfNFe.Chave, Destinatario = nfe.InfNFe.Destinatario.Email });
+            }
 
             return EnvioStatus;
         }

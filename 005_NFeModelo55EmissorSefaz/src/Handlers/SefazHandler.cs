@@ -8,6 +8,7 @@ using System.Reflection;
 using System.IO;
 using NFeModelo55Emissor.Xml.Parse;
 using NFeModelo55Emissor.Sefaz.Entities;
+using Inutilizacao = NFeModelo55Emissor.Sefaz.Commands.Inutilizacao;
 
 using System.Threading;
 
@@ -60,10 +61,10 @@ namespace NFeModelo55Emissor.Sefaz.Handlers
 
                 EnvioEntity entity = consulta.EnvioStatus;
 
-                // Polls while the batch is still Envio or Processando, at most 15 times. The first
+                // Polls while the batch is still Enviado or Processando, at most 15 times. The first
                 // pass runs at once, and each later one waits 10 s, so the wait is capped near 140
                 // s.
-                for (int index = 0; (entity.StatusLote == eStatusLote.Envio || entity.StatusLote == eStatusLote.Processando) && index < tentativas; index++)
+                for (int index = 0; (entity.StatusLote == eStatusLote.Enviado || entity.StatusLote == eStatusLote.Processando) && index < tentativas; index++)
                 {
                     try
                     {
@@ -199,9 +200,9 @@ namespace NFeModelo55Emissor.Sefaz.Handlers
                     EnvioEntity lote = command.Executar();
                     AddNotifications(command);
 
-                    // Polling starts only when the send left the batch in Envio and no
+                    // Polling starts only when the send left the batch in Enviado and no
                     // notification was raised by the send or before it.
-                    if (lote.StatusLote == eStatusLote.Envio && Valid)
+                    if (lote.StatusLote == eStatusLote.Enviado && Valid)
                     {
                         ConsultaLote consulta = new ConsultaLote(lote);
                         AddNotifications(consulta);

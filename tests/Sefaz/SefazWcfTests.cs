@@ -1,0 +1,383 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using System.Threading;
+using NFeModelo55Emissor.Sefaz.Handlers;
+using NFeModelo55Emissor.Sefaz.ValueObjects;
+using NFeModelo55Emissor.Wcf;
+using NFeModelo55Emissor.Wcf.DataContracts;
+using NFeModelo55Emissor.Xml.Parse;
+using NFeModelo55Emissor.ZalroRen;
+using Xunit;
+using Cmd = NFeModelo55Emissor.Sefaz.Commands;
+
+namespace NFeModelo55.Tests
+{
+    // The WCF services as the launcher's hosts create them (new Sefaz(), new Tecnospeed()), over the
+    // NFeX stand-in, for one company whose output folder is a temp folder. The component is one per
+    // process, so the tests that use it share a collection and do not run side by side.
+    [Collection("NFeX")]
+    public class SefazWcfTests
+    {
+        const string Cnpj = "11222333000181";
+        static readonly string Dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "sefaz-" + Guid.NewGuid().ToString("N"))).FullName;
+        // A copy per run: the component takes the company's folders only when the certificate changes.
+        static readonly string Pfx = copiar(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Sefaz", "Data", "empresa.pfx"));
+        static int _numero = new Random().Next(1000, 90000);
+
+        // The services log beside the entry assembly, which is the launcher that hosts them: the
+        // test domain has none, so the launcher's Main runs once here (with no updater set, it
+        // only logs that and returns) and becomes it.
+        static SefazWcfTests()
+        {
+            if (Assembly.GetEntryAssembly() == null)
+                AppDomain.CurrentDomain.ExecuteAssembly(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "NFeModelo55Deploy.exe"));
+        }
+
+        static string copiar(string arquivo)
+        {
+            var destino = Path.Combine(Dir, Path.GetFileName(arquivo));
+            File.Copy(arquivo, destino);
+            return destino;
+        }
+
+        static ConfiguracaoDataContract Cfg(bool compactar = false) => new ConfiguracaoDataContract
+        {
+            DiretorioSaida = Dir, Uf = "SP", Cnpj = Cnpj, CaminhoCertificado = Pfx, SenhaCertificado = "1234",
+            CompactarArquivos = compactar, EmailsCC = "", Logotipo = ""
+        };
+
+        // A note as 004 GerarXml makes it, without key, signature or environment.
+        static string Nota(int numero, bool comItens = true)
+        {
+            var end = new Endereco { Logradouro = "RUA A", Numero = "10", Bairro = "CENTRO", CMunicipio = 3550308, Municipio = "SAO PAULO", UF = "SP", CEP = "01001-000" };
+            var info = new InfoNFe
+            {
+                Identificacao = new Identificacao { Numero = numero, Serie = 1, UF = "SP", Municipio = 3550308, Emissao = DateTime.Now.AddDays(-2), NaturezaOperacao = "VENDA", Tipo = 1, Finalidade = 1, FormaEmissao = 1, Ambiente = 1, Consumidor = 1, PresencaConsumidor = 1, Processo = 0 },
+                Emitente = new Emitente { CNPJ = Cnpj, IE = "111111111111", Nome = "EMPRESA TESTE SEFAZ LTDA", CRT = 3, Endereco = end },
+                Destinatario = new Destinatario { CNPJ = "33444555000172", RazaoSocial = "CLIENTE", Email = "cliente@teste.com", Endereco = end },
+                Totais = new Total { ICMS = new ICMSTotal { TotalProdutosServicos = 10, TotalNFe = 10 } },
+                Transporte = new Transporte { Modalidade = 9 },
+                Cobranca = new Cobranca()
+            };
+            if (comItens)
+                info.Itens.Add(new Item
+                {
+                    Produto = new Produto { Codigo = "1", Descricao = "PRODUTO", NCM = "84713012", CFOP = "5102", Quantidade = 1, ValorUnitario = 10, QuantidadeTributaria = 1, ValorUnitarioTributario = 10, CompoeTotal = true },
+                    Impostos = new Impostos { Icms = new ICMS { CST = 0 }, IPI = new Imposto { CST = 53 }, PIS = new Imposto { CST = 7 }, Cofins = new Imposto { CST = 7 } }
+                });
+            return new GerarXml(info).GetXml().OuterXml;
+        }
+
+        static LoteDataContract Autorizar(bool compactar = false)
+        {
+            var r = new Sefaz().EnvioNFe(Cfg(compactar), Nota(Interlocked.Increment(ref _numero)));
+            Assert.True(r.Sucesso, string.Join(";", r.Notificacoes.Values));
+            Assert.Equal("100", r.Dados.Notas.Single().Status);
+            return r.Dados;
+        }
+
+        static string Chave44(LoteDataContract lote) => lote.Notas[0].Chave.Replace("NFe", "");
+
+        [Fact]
+        public void EnvioNFe_AssinaEnviaEAnexaOProtocolo_RecusaDuplicidadeEXmlVazio()
+        {
+            int numero = Interlocked.Increment(ref _numero);
+            var r = new Sefaz().EnvioNFe(Cfg(), Nota(numero));
+
+            Assert.True(r.Sucesso, string.Join(";", r.Notificacoes.Values));
+            Assert.Equal(StatusLote.Processado, r.Dados.StatusLote);
+            var nota = r.Dados.Notas.Single();
+            Assert.Matches(@"^NFe\d{44}$", nota.Chave);
+            Assert.Equal("100", nota.Status);
+            var proc = new ParseDocumentoFiscal(File.ReadAllText(Path.Combine(Dir, "GuardaNFe", nota.Chave + ".xml")));
+            Assert.Equal(eTipoDocumentoFiscal.NotaAutorizada, proc.TipoDocFiscal);
+            Assert.Equal(nota.Chave, proc.Protocolos.Single().Chave);
+            Assert.True(proc.NFes.Single().InfNFe.Assinatura);
+            Assert.Equal(DateTime.Today, proc.NFes[0].InfNFe.Emissao.Date);
+            Assert.Contains("<tpAmb>2</tpAmb>", proc.Xml);
+            Assert.Contains("<protNFe", nota.Xml);
+
+            var dup = new Sefaz().EnvioNFe(Cfg(), Nota(numero)).Dados.Notas.Single();
+            Assert.Equal("539", dup.Status);
+            Assert.Contains($"[chNFe:{nota.Chave.Substring(3)}]", dup.Motivo);
+
+            var vazio = new Sefaz().EnvioNFe(Cfg(), "");
+            Assert.False(vazio.Sucesso);
+            Assert.Equal("O Xml não pode ser vazio!", vazio.Notificacoes["Xml"]);
+        }
+
+        [Fact]
+        public void ConsultaRecibo_DeUmLoteEnviado()
+        {
+            var lote = Autorizar();
+
+            var r = new Sefaz().ConsultaRecibo(Cfg(), lote.Notas[0].Xml, lote.Recibo);
+            Assert.True(r.Sucesso);
+            Assert.Equal(StatusLote.Processado, r.Dados.StatusLote);
+            Assert.Equal("100", r.Dados.Notas.Single(n => n.Chave == lote.Notas[0].Chave).Status);
+
+            Assert.Equal(StatusLote.Rejeitado, new Sefaz().ConsultaRecibo(Cfg(), lote.Notas[0].Xml, "999999999999999").Dados.StatusLote);
+            Assert.True(new Sefaz().ConsultaRecibo(Cfg(), lote.Notas[0].Xml, "").Notificacoes.ContainsKey("Recibo"));
+        }
+
+        [Fact]
+        public void ValidarLote_VazioParaNotaValidaOuOMotivo()
+        {
+            Assert.Equal("", new Sefaz().ValidarLote(Cfg(), Nota(Interlocked.Increment(ref _numero))).Dados);
+
+            var motivo = new Sefaz().ValidarLote(Cfg(), Nota(Interlocked.Increment(ref _numero), comItens: false)).Dados;
+            Assert.Contains("det", motivo);
+            Assert.DoesNotContain("<enviNFe", motivo);
+        }
+
+        [Fact]
+        public void CancelaNFeECartaCorrecao_GuardadasERecusadasComTextoCurto()
+        {
+            var lote = Autorizar();
+            string chave = Chave44(lote);
+            string protocolo = new ParseDocumentoFiscal(lote.Notas[0].Xml).Protocolos[0].Numero;
+            var sefaz = new Sefaz();
+
+            var cce = sefaz.CartaCorrecao(Cfg(), chave, "Correcao do endereco do destinatario", 1);
+            Assert.True(cce.Sucesso);
+            Assert.Equal("135", new ParseDocumentoFiscal(cce.Dados).Evento.Retorno.Status);
+            Assert.True(File.Exists(Path.Combine(Dir, "CartaCorrecao", $"CCe{chave}.1.xml")));
+            var curta = sefaz.CartaCorrecao(Cfg(), chave, "curto", 2);
+            Assert.False(curta.Sucesso);
+            Assert.True(curta.Notificacoes.ContainsKey("Texto"));
+
+            var canc = sefaz.CancelaNFe(Cfg(), chave, protocolo, "Cancelamento por erro de digitacao", 1);
+            Assert.True(canc.Sucesso);
+            Assert.Equal("135", new ParseDocumentoFiscal(canc.Dados).Evento.Retorno.Status);
+            Assert.True(File.Exists(Path.Combine(Dir, "Cancelamento", $"Canc{chave}.xml")));
+            var semJust = sefaz.CancelaNFe(Cfg(), chave, protocolo, "curta", 2);
+            Assert.False(semJust.Sucesso);
+            Assert.True(semJust.Notificacoes.ContainsKey("Justificativa"));
+        }
+
+        [Fact]
+        public void Inutilizacao_GuardadaPelaFaixaERecusadaComFimAntesDoInicio()
+        {
+            int ini = Interlocked.Add(ref _numero, 10) - 5;
+            var r = new Sefaz().Inutilizacao(Cfg(), "1", ini, ini + 2, "Numeracao pulada por falha no sistema");
+            Assert.True(r.Sucesso);
+            var inut = new ParseDocumentoFiscal(r.Dados);
+            Assert.Equal("102", inut.Inutilizacao.Status);
+            Assert.True(File.Exists(Path.Combine(Dir, "Inutilizacao", $"Inut.1.{ini}.{ini + 2}.xml")));
+
+            var invertida = new Sefaz().Inutilizacao(Cfg(), "1", ini + 2, ini, "Numeracao pulada por falha no sistema");
+            Assert.False(invertida.Sucesso);
+            Assert.True(invertida.Notificacoes.ContainsKey("Fim"));
+        }
+
+        [Fact]
+        public void GeraPdfNFeEGeraPdfCCe()
+        {
+            var lote = Autorizar();
+            var sefaz = new Sefaz();
+
+            var danfe = sefaz.GeraPdfNFe(Cfg(), lote.Notas[0].Xml).Dados;
+            Assert.EndsWith(".pdf", danfe);
+            Assert.StartsWith("%PDF", File.ReadAllText(danfe));
+
+            var cce = sefaz.CartaCorrecao(Cfg(), Chave44(lote), "Correcao da quantidade de volumes", 1).Dados;
+            var pdf = sefaz.GeraPdfCCe(Cfg(), cce).Dados;
+            Assert.EndsWith($"CCe{Chave44(lote)}.pdf", pdf);
+            Assert.StartsWith("%PDF", File.ReadAllText(pdf));
+        }
+
+        [Fact]
+        public void EmailConfig_GravadaLidaETestada()
+        {
+            using (var smtp = new Smtp())
+            {
+                var tecno = new Tecnospeed();
+                tecno.SetEmailConfig(new EmailDataContract { Assunto = "NF-e", EmailRemetente = "nfe@empresa.com", Mensagem = "Segue a nota", Porta = smtp.Porta, ServidorSmtp = "127.0.0.1", Usuario = "", Senha = "" });
+
+                var lida = new Tecnospeed().GetEmailConfig();
+                Assert.Equal(smtp.Porta, lida.Porta);
+                Assert.Equal("127.0.0.1", lida.ServidorSmtp);
+                Assert.Equal("nfe@empresa.com", lida.EmailRemetente);
+
+                Assert.Equal("", tecno.TestarEmailConfig("teste@cliente.com"));
+                Assert.Contains("RCPT TO:<teste@cliente.com>", smtp.Esperar("teste@cliente.com"));
+
+                lida.Porta = Smtp.PortaFechada();
+                tecno.SetEmailConfig(lida);
+                Assert.NotEqual("", tecno.TestarEmailConfig("teste@cliente.com"));
+            }
+        }
+
+        [Fact]
+        public void EnvioEmailNFeCCeECancelamento()
+        {
+            using (var smtp = new Smtp())
+            {
+                var lote = Autorizar();
+                string chave = Chave44(lote);
+                var sefaz = new Sefaz();
+                var email = new Tecnospeed().GetEmailConfig();
+                email.ServidorSmtp = "127.0.0.1";
+                email.Porta = smtp.Porta;
+                new Tecnospeed().SetEmailConfig(email);
+
+                Assert.True(sefaz.EnvioEmailNFe(Cfg(), chave, "nfe@cliente.com").Dados);
+                Assert.Contains(".pdf", smtp.Esperar("nfe@cliente.com"));
+
+                sefaz.CartaCorrecao(Cfg(), chave, "Correcao do endereco do destinatario", 1);
+                Assert.True(sefaz.EnvioEmailCCe(Cfg(), chave, "cce@cliente.com").Dados);
+                Assert.Contains(chave, smtp.Esperar("cce@cliente.com"));
+
+                string protocolo = new ParseDocumentoFiscal(lote.Notas[0].Xml).Protocolos[0].Numero;
+                sefaz.CancelaNFe(Cfg(), chave, protocolo, "Cancelamento por erro de digitacao", 1);
+                Assert.True(sefaz.EnvioEmailCancelamento(Cfg(), chave, "canc@cliente.com").Dados);
+                Assert.Contains(chave, smtp.Esperar("canc@cliente.com"));
+            }
+        }
+
+        [Fact]
+        public void ListaCertificado_DoRepositorioDoUsuario()
+        {
+            var cert = new X509Certificate2(Pfx, "1234");
+            var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+            store.Open(OpenFlags.ReadWrite);
+            store.Add(cert);
+            try
+            {
+                Assert.Contains(new Sefaz().ListaCertificado(), c => c.Contains("EMPRESA TESTE SEFAZ LTDA"));
+            }
+            finally
+            {
+                store.Remove(cert);
+                store.Close();
+            }
+        }
+
+        [Fact]
+        public void SefazHandler_BaixaNFeEConsultaCadastro()
+        {
+            var lote = Autorizar();
+            string chave = Chave44(lote);
+            // The recipient downloads the note (the authority keeps it from its issuer).
+            var destinatario = new SefazConfig(Dir, null, false, "SP", "33444555000172", null, Pfx, "1234", "", "");
+            new SefazHandler().Handle(new Cmd.BaixaNFe(destinatario, chave));
+            var baixada = new ParseDocumentoFiscal(File.ReadAllText(Path.Combine(Dir, "GuardaNFe", $"NFe{chave}.Download.xml")));
+            Assert.Equal(eTipoDocumentoFiscal.NotaAutorizada, baixada.TipoDocFiscal);
+            Assert.Equal(lote.Notas[0].Chave, baixada.Protocolos[0].Chave);
+
+            var config = new SefazConfig(Dir, null, false, "SP", Cnpj, null, Pfx, "1234", "", "");
+            var cadastro = new SefazHandler().Handle(new Cmd.ConsultaCadastro(config, Cnpj, Cmd.eTipoDocumento.CNPJ, "SP")).Result;
+            Assert.Contains("EMPRESA TESTE SEFAZ LTDA", cadastro);
+            Assert.True(File.Exists(Path.Combine(Dir, "ConsultaCadastro", $"{Cnpj}.SP.xml")));
+        }
+
+        [Fact]
+        public void CompactarArquivos_GuardaEm7zELeNoPassoSeguinte()
+        {
+            var lote = Autorizar(compactar: true);
+
+            Assert.Contains("<protNFe", lote.Notas[0].Xml);
+            var guardada = Path.Combine(Dir, "GuardaNFe", lote.Notas[0].Chave + ".xml");
+            Assert.True(File.Exists(guardada + ".7z"));
+            Assert.False(File.Exists(guardada));
+            Assert.Empty(Directory.GetFiles(Dir, lote.Notas[0].Chave + ".xml", SearchOption.AllDirectories));
+        }
+
+        [Fact]
+        public void Launcher_AtualizaAbreOsServicosEDepoisOApp()
+        {
+            var dir = Directory.CreateDirectory(Path.Combine(Dir, "deploy")).FullName;
+            foreach (var f in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory).Where(f => f.EndsWith(".dll") || f.EndsWith("NFeModelo55Deploy.exe")))
+                File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
+            // The updater and the app: small programs that add a line to the launcher's log.
+            const string prog = "#!/bin/sh\nsleep 1\nd=LogErro/$(date +%F); mkdir -p $d; echo {0} >> $d/deploy.log\n";
+            File.WriteAllText(Path.Combine(dir, "upd.sh"), string.Format(prog, "UPDATE-FIM"));
+            File.WriteAllText(Path.Combine(dir, "app.sh"), string.Format(prog, "APP"));
+            Process.Start(new ProcessStartInfo("chmod", "+x upd.sh app.sh") { WorkingDirectory = dir, UseShellExecute = false }).WaitForExit();
+            File.WriteAllText(Path.Combine(dir, "NFeModelo55Deploy.exe.config"),
+                "<configuration><appSettings><add key=\"updatename\" value=\"upd.sh\" /><add key=\"appname\" value=\"app.sh\" /></appSettings></configuration>");
+
+            var psi = new ProcessStartInfo("mono", "NFeModelo55Deploy.exe") { WorkingDirectory = dir, UseShellExecute = false };
+            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            Assert.True(Process.Start(psi).WaitForExit(60000));
+
+            var log = File.ReadAllLines(Directory.GetFiles(Path.Combine(dir, "LogErro"), "deploy.log", SearchOption.AllDirectories).Single()).ToList();
+            int upd = log.IndexOf("UPDATE-FIM"), app = log.IndexOf("APP");
+            int sefaz = log.FindIndex(l => l.EndsWith("Status do WCF Sefaz Opened")), tecno = log.FindIndex(l => l.EndsWith("Status do WCF Tecno Opened"));
+            Assert.True(upd == 0 && sefaz > upd && tecno > sefaz && app > tecno, string.Join("\n", log));
+        }
+
+        // A small SMTP server on 127.0.0.1 that keeps each message with its envelope.
+        sealed class Smtp : IDisposable
+        {
+            readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
+            readonly List<string> _mensagens = new List<string>();
+
+            public Smtp()
+            {
+                _listener.Start();
+                new Thread(() => { try { while (true) { var c = _listener.AcceptTcpClient(); ThreadPool.QueueUserWorkItem(_ => Atender(c)); } } catch (SocketException) { } }) { IsBackground = true }.Start();
+            }
+
+            public int Porta => ((IPEndPoint)_listener.LocalEndpoint).Port;
+
+            public static int PortaFechada()
+            {
+                var l = new TcpListener(IPAddress.Loopback, 0);
+                l.Start();
+                int porta = ((IPEndPoint)l.LocalEndpoint).Port;
+                l.Stop();
+                return porta;
+            }
+
+            void Atender(TcpClient cliente)
+            {
+                using (cliente)
+                {
+                    var leitor = new StreamReader(cliente.GetStream());
+                    var escritor = new StreamWriter(cliente.GetStream()) { AutoFlush = true, NewLine = "\r\n" };
+                    var msg = new StringBuilder();
+                    bool dados = false;
+                    escritor.WriteLine("220 localhost");
+                    for (string linha; (linha = leitor.ReadLine()) != null;)
+                    {
+                        if (dados && linha == ".")
+                        {
+                            lock (_mensagens) _mensagens.Add(msg.ToString());
+                            msg.Clear();
+                            dados = false;
+                            escritor.WriteLine("250 ok");
+                            continue;
+                        }
+                        msg.AppendLine(linha);
+                        if (dados) continue;
+                        if (linha == "DATA") { dados = true; escritor.WriteLine("354 ok"); }
+                        else if (linha == "QUIT") { escritor.WriteLine("221 bye"); break; }
+                        else escritor.WriteLine("250 ok");
+                    }
+                }
+            }
+
+            public string Esperar(string destinatario)
+            {
+                for (int i = 0; i < 100; i++, Thread.Sleep(100))
+                    lock (_mensagens)
+                    {
+                        var m = _mensagens.FirstOrDefault(x => x.Contains($"RCPT TO:<{destinatario}>"));
+                        if (m != null) return m;
+                    }
+                throw new Exception($"Nenhuma mensagem para {destinatario}");
+            }
+
+            public void Dispose() => _listener.Stop();
+        }
+    }
+}
