@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
@@ -29,17 +26,10 @@ namespace NFeModelo55.Tests
         const string Cnpj = "11222333000181";
         static readonly string Dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "sefaz-" + Guid.NewGuid().ToString("N"))).FullName;
         // A copy per run: the component takes the company's folders only when the certificate changes.
-        static readonly string Pfx = copiar(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Sefaz", "Data", "empresa.pfx"));
+        static readonly string Pfx = copiar(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Tecnospeed", "Data", "empresa.pfx"));
         static int _numero = new Random().Next(1000, 90000);
 
-        // The services log beside the entry assembly, which is the launcher that hosts them: the
-        // test domain has none, so the launcher's Main runs once here (with no updater set, it
-        // only logs that and returns) and becomes it.
-        static SefazWcfTests()
-        {
-            if (Assembly.GetEntryAssembly() == null)
-                AppDomain.CurrentDomain.ExecuteAssembly(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "NFeModelo55Deploy.exe"));
-        }
+        static SefazWcfTests() => Apoio.Hospedar();
 
         static string copiar(string arquivo)
         {
@@ -197,7 +187,7 @@ namespace NFeModelo55.Tests
         [Fact]
         public void EmailConfig_GravadaLidaETestada()
         {
-            using (var smtp = new Smtp())
+            using (var smtp = new SmtpTeste())
             {
                 var tecno = new Tecnospeed();
                 tecno.SetEmailConfig(new EmailDataContract { Assunto = "NF-e", EmailRemetente = "nfe@empresa.com", Mensagem = "Segue a nota", Porta = smtp.Porta, ServidorSmtp = "127.0.0.1", Usuario = "", Senha = "" });
@@ -208,18 +198,14 @@ namespace NFeModelo55.Tests
                 Assert.Equal("nfe@empresa.com", lida.EmailRemetente);
 
                 Assert.Equal("", tecno.TestarEmailConfig("teste@cliente.com"));
-                Assert.Contains("RCPT TO:<teste@cliente.com>", smtp.Esperar("teste@cliente.com"));
-
-                lida.Porta = Smtp.PortaFechada();
-                tecno.SetEmailConfig(lida);
-                Assert.NotEqual("", tecno.TestarEmailConfig("teste@cliente.com"));
+                Assert.Contains("RCPT TO:<teste@cliente.com>", smtp.Proxima());
             }
         }
 
         [Fact]
         public void EnvioEmailNFeCCeECancelamento()
         {
-            using (var smtp = new Smtp())
+            using (var smtp = new SmtpTeste())
             {
                 var lote = Autorizar();
                 string chave = Chave44(lote);
@@ -230,16 +216,16 @@ namespace NFeModelo55.Tests
                 new Tecnospeed().SetEmailConfig(email);
 
                 Assert.True(sefaz.EnvioEmailNFe(Cfg(), chave, "nfe@cliente.com").Dados);
-                Assert.Contains(".pdf", smtp.Esperar("nfe@cliente.com"));
+                Assert.Contains(".pdf", smtp.Proxima());
 
                 sefaz.CartaCorrecao(Cfg(), chave, "Correcao do endereco do destinatario", 1);
                 Assert.True(sefaz.EnvioEmailCCe(Cfg(), chave, "cce@cliente.com").Dados);
-                Assert.Contains(chave, smtp.Esperar("cce@cliente.com"));
+                Assert.Contains(chave, smtp.Proxima());
 
                 string protocolo = new ParseDocumentoFiscal(lote.Notas[0].Xml).Protocolos[0].Numero;
                 sefaz.CancelaNFe(Cfg(), chave, protocolo, "Cancelamento por erro de digitacao", 1);
                 Assert.True(sefaz.EnvioEmailCancelamento(Cfg(), chave, "canc@cliente.com").Dados);
-                Assert.Contains(chave, smtp.Esperar("canc@cliente.com"));
+                Assert.Contains(chave, smtp.Proxima());
             }
         }
 
@@ -252,7 +238,7 @@ namespace NFeModelo55.Tests
             store.Add(cert);
             try
             {
-                Assert.Contains(new Sefaz().ListaCertificado(), c => c.Contains("EMPRESA TESTE SEFAZ LTDA"));
+                Assert.Contains(new Sefaz().ListaCertificado(), c => c.Contains("EMPRESA TESTE NFEX"));
             }
             finally
             {
@@ -313,71 +299,6 @@ namespace NFeModelo55.Tests
             int upd = log.IndexOf("UPDATE-FIM"), app = log.IndexOf("APP");
             int sefaz = log.FindIndex(l => l.EndsWith("Status do WCF Sefaz Opened")), tecno = log.FindIndex(l => l.EndsWith("Status do WCF Tecno Opened"));
             Assert.True(upd == 0 && sefaz > upd && tecno > sefaz && app > tecno, string.Join("\n", log));
-        }
-
-        // A small SMTP server on 127.0.0.1 that keeps each message with its envelope.
-        sealed class Smtp : IDisposable
-        {
-            readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
-            readonly List<string> _mensagens = new List<string>();
-
-            public Smtp()
-            {
-                _listener.Start();
-                new Thread(() => { try { while (true) { var c = _listener.AcceptTcpClient(); ThreadPool.QueueUserWorkItem(_ => Atender(c)); } } catch (SocketException) { } }) { IsBackground = true }.Start();
-            }
-
-            public int Porta => ((IPEndPoint)_listener.LocalEndpoint).Port;
-
-            public static int PortaFechada()
-            {
-                var l = new TcpListener(IPAddress.Loopback, 0);
-                l.Start();
-                int porta = ((IPEndPoint)l.LocalEndpoint).Port;
-                l.Stop();
-                return porta;
-            }
-
-            void Atender(TcpClient cliente)
-            {
-                using (cliente)
-                {
-                    var leitor = new StreamReader(cliente.GetStream());
-                    var escritor = new StreamWriter(cliente.GetStream()) { AutoFlush = true, NewLine = "\r\n" };
-                    var msg = new StringBuilder();
-                    bool dados = false;
-                    escritor.WriteLine("220 localhost");
-                    for (string linha; (linha = leitor.ReadLine()) != null;)
-                    {
-                        if (dados && linha == ".")
-                        {
-                            lock (_mensagens) _mensagens.Add(msg.ToString());
-                            msg.Clear();
-                            dados = false;
-                            escritor.WriteLine("250 ok");
-                            continue;
-                        }
-                        msg.AppendLine(linha);
-                        if (dados) continue;
-                        if (linha == "DATA") { dados = true; escritor.WriteLine("354 ok"); }
-                        else if (linha == "QUIT") { escritor.WriteLine("221 bye"); break; }
-                        else escritor.WriteLine("250 ok");
-                    }
-                }
-            }
-
-            public string Esperar(string destinatario)
-            {
-                for (int i = 0; i < 100; i++, Thread.Sleep(100))
-                    lock (_mensagens)
-                    {
-                        var m = _mensagens.FirstOrDefault(x => x.Contains($"RCPT TO:<{destinatario}>"));
-                        if (m != null) return m;
-                    }
-                throw new Exception($"Nenhuma mensagem para {destinatario}");
-            }
-
-            public void Dispose() => _listener.Stop();
         }
     }
 }

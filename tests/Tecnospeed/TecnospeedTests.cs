@@ -1,12 +1,7 @@
 using System;
-using System.Collections.Concurrent;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Reflection;
-using System.Reflection.Emit;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -29,8 +24,9 @@ namespace NFeModelo55.Tests
         static readonly string Dados = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Tecnospeed", "Data");
         static readonly string Dir = Path.Combine(Path.GetTempPath(), "tecno-" + Guid.NewGuid().ToString("N"));
         static readonly string Pfx = Copia(), Outro = Copia();
-        static readonly Assembly Entrada = Hospedeiro();
         static int _numero = new Random().Next(1000, 900000);
+
+        static TecnospeedTests() => Apoio.Hospedar();
 
         // A copy per run, so a certificate path saved in nfeConfig.ini by an earlier run never matches.
         static string Copia()
@@ -39,25 +35,6 @@ namespace NFeModelo55.Tests
             var destino = Path.Combine(Dir, Guid.NewGuid().ToString("N") + ".pfx");
             File.Copy(Path.Combine(Dados, "empresa.pfx"), destino);
             return destino;
-        }
-
-        // 008 logs beside the entry assembly, which the service host exe gives; xunit's AppDomain has none,
-        // so an empty host exe is run in it first.
-        static Assembly Hospedeiro()
-        {
-            if (Assembly.GetEntryAssembly() != null) return Assembly.GetEntryAssembly();
-            var dir = AppDomain.CurrentDomain.BaseDirectory;
-            var nome = $"Hospedeiro{Guid.NewGuid():N}.exe";
-            var ab = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName(Path.GetFileNameWithoutExtension(nome)), AssemblyBuilderAccess.Save, dir);
-            var tipo = ab.DefineDynamicModule(nome, nome).DefineType("Programa", TypeAttributes.Public);
-            var main = tipo.DefineMethod("Main", MethodAttributes.Public | MethodAttributes.Static, typeof(void), Type.EmptyTypes);
-            main.GetILGenerator().Emit(OpCodes.Ret);
-            tipo.CreateType();
-            ab.SetEntryPoint(main);
-            ab.Save(nome);
-            AppDomain.CurrentDomain.ExecuteAssembly(Path.Combine(dir, nome));
-            File.Delete(Path.Combine(dir, nome));
-            return Assembly.GetEntryAssembly();
         }
 
         // Built as 005 Sefaz.preparar builds it.
@@ -280,7 +257,7 @@ namespace NFeModelo55.Tests
         [Fact]
         public void EnviaOsQuatroEmailsETestaAConfiguracao()
         {
-            using (var smtp = new Smtp())
+            using (var smtp = new SmtpTeste())
             {
                 var c = Cfg();
                 Gravar(smtp.Porta);
@@ -323,50 +300,6 @@ namespace NFeModelo55.Tests
             File.Delete(arquivo);
             Assert.True(SevenZip.Decompress(arquivo + ".7z", Path.GetDirectoryName(arquivo)));
             Assert.Equal("<NFe>conteudo</NFe>", File.ReadAllText(arquivo));
-        }
-
-        // SMTP listener on 127.0.0.1: answers every command and keeps the envelope and data of each message.
-        sealed class Smtp : IDisposable
-        {
-            readonly TcpListener _ouvinte = new TcpListener(IPAddress.Loopback, 0);
-            readonly BlockingCollection<string> _mensagens = new BlockingCollection<string>();
-            public int Porta => ((IPEndPoint)_ouvinte.LocalEndpoint).Port;
-
-            public Smtp()
-            {
-                _ouvinte.Start();
-                new Thread(() =>
-                {
-                    try
-                    {
-                        while (true)
-                            using (var cliente = _ouvinte.AcceptTcpClient())
-                            {
-                                var leitor = new StreamReader(cliente.GetStream());
-                                var escritor = new StreamWriter(cliente.GetStream()) { AutoFlush = true, NewLine = "\r\n" };
-                                var mensagem = new StringBuilder();
-                                escritor.WriteLine("220 teste");
-                                for (var linha = leitor.ReadLine(); linha != null && !linha.StartsWith("QUIT"); linha = leitor.ReadLine())
-                                {
-                                    mensagem.AppendLine(linha);
-                                    if (linha.StartsWith("DATA"))
-                                    {
-                                        escritor.WriteLine("354 dados");
-                                        for (linha = leitor.ReadLine(); linha != "." && linha != null; linha = leitor.ReadLine())
-                                            mensagem.AppendLine(linha);
-                                        _mensagens.Add(mensagem.ToString());
-                                    }
-                                    escritor.WriteLine("250 ok");
-                                }
-                                escritor.WriteLine("221 fim");
-                            }
-                    }
-                    catch (Exception) { }
-                }) { IsBackground = true }.Start();
-            }
-
-            public string Proxima() => _mensagens.TryTake(out var m, 10000) ? m : "";
-            public void Dispose() => _ouvinte.Stop();
         }
     }
 }
