@@ -12,7 +12,7 @@ namespace NFeModelo55Emissor.SQLiteRepository
     {
         /// <summary>
         /// Static, so the upgrade pass runs only once per process, on the first connection
-        /// requested.
+        /// requested, and again after Clear.
         /// </summary>
         private static bool _atualizado = false;
 
@@ -71,6 +71,7 @@ namespace NFeModelo55Emissor.SQLiteRepository
             {
                 // Any failure, such as the file being in use, is reported only as false.
                 dropDatabase();
+                _atualizado = false;
                 return true;
             }
             catch

@@ -43,12 +43,13 @@ namespace NFeX
             $"<enviNFe xmlns=\"{NS}\" versao=\"4.00\">{tag("idLote", idLote)}{tag("indSinc", 0)}{string.Concat(lista.Select(n => n.OuterXml))}</enviNFe>";
 
         /// <summary>
-        /// Required groups, the access key against the fields it is made of, and the signature.
+        /// Required groups (the schema, all that is checked when esquema is set), then the access
+        /// key against the fields it is made of, and the signature.
         /// Gives "" when the note passes, else the rejection code with its reason.
         /// </summary>
-        private static string validarNota(XmlElement nfe, out string motivo, out string digest)
+        private static string validarNota(XmlElement nfe, out string motivo, out string digest, bool esquema = false)
         {
-            digest = "";
+            digest = motivo = "";
             var infNFe = elemento(nfe, "infNFe");
             var faltando = infNFe == null ? "infNFe" : _obrigatorios.FirstOrDefault(c => c.Split('/').Aggregate((XmlNode)infNFe, elemento) == null);
             if (faltando == null && string.IsNullOrEmpty(texto(elemento(infNFe, "emit"), "CNPJ") + texto(elemento(infNFe, "emit"), "CPF")))
@@ -58,6 +59,8 @@ namespace NFeX
                 motivo = $"Rejeição: Falha no Schema XML da NFe: {faltando} ausente";
                 return "225";
             }
+            if (esquema)
+                return "";
             var chave = chaveDe(nfe);
             var ide = elemento(infNFe, "ide");
             DateTime.TryParse(texto(ide, "dhEmi"), out var emissao);
@@ -80,7 +83,7 @@ namespace NFeX
                 return "Rejeição: Lote sem NF-e";
             foreach (var nfe in lista)
             {
-                if (validarNota(nfe, out var motivo, out _) != "")
+                if (validarNota(nfe, out var motivo, out _, true) != "")
                     return $"NF-e {chaveDe(nfe)}: {motivo}";
             }
             return montarLote(idLote, lista);
@@ -93,12 +96,6 @@ namespace NFeX
         public string EnviarNF(string idLote, string xml, bool sincrono)
         {
             var lista = notas(xml);
-            if (ValidarEsquemaAntesEnvio)
-            {
-                var validacao = ValidarLoteParaEnvio(idLote, xml);
-                if (!validacao.StartsWith("<enviNFe"))
-                    throw new InvalidOperationException(validacao);
-            }
             var chave = lista.Select(chaveDe).FirstOrDefault(chaveValida);
             var uf = chave != null ? chave.Substring(0, 2) : cUF(UF);
             string cStat = "103", xMotivo = "Lote recebido com sucesso", infRec = "";

@@ -56,9 +56,10 @@ namespace NFeX
                 ev.XMotivo = "Evento registrado e vinculado a NF-e";
             }
             var protocolo = ev.CStat == "135" ? novoProtocolo(chave.Substring(0, 2)) : "";
+            var email = texto(elemento(nota, "dest"), "email");
             var retEvento = $"<retEvento versao=\"1.00\"><infEvento{(protocolo == "" ? "" : $" Id=\"ID{protocolo}\"")}>{tag("tpAmb", tpAmb)}{tag("verAplic", VerAplic)}"
                 + $"{tag("cOrgao", cOrgao)}{tag("cStat", ev.CStat)}{tag("xMotivo", ev.XMotivo)}{tag("chNFe", chave)}{tag("tpEvento", tpEvento)}{tag("xEvento", descEvento)}"
-                + $"{tag("nSeqEvento", sequencia)}{tag("dhRegEvento", agora)}{(protocolo == "" ? "" : tag("nProt", protocolo))}</infEvento></retEvento>";
+                + $"{tag("nSeqEvento", sequencia)}{(email == "" ? "" : tag("emailDest", email))}{tag("dhRegEvento", agora)}{(protocolo == "" ? "" : tag("nProt", protocolo))}</infEvento></retEvento>";
             ev.Retorno = $"<retEnvEvento xmlns=\"{NS}\" versao=\"1.00\">{tag("idLote", idLote)}{tag("tpAmb", tpAmb)}{tag("verAplic", VerAplic)}{tag("cOrgao", cOrgao)}"
                 + $"{tag("cStat", 128)}{tag("xMotivo", "Lote de Evento Processado")}{retEvento}</retEnvEvento>";
             if (protocolo != "")

@@ -4,8 +4,10 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
+using System.Security.Cryptography.Xml;
 using System.Text;
 using System.Threading;
+using System.Xml;
 using NFeModelo55Emissor.Sefaz.Handlers;
 using NFeModelo55Emissor.Sefaz.ValueObjects;
 using NFeModelo55Emissor.Wcf;
@@ -45,12 +47,12 @@ namespace NFeModelo55.Tests
         };
 
         // A note as 004 GerarXml makes it, without key, signature or environment.
-        static string Nota(int numero, bool comItens = true)
+        static string Nota(int numero, bool comItens = true, int dias = 2)
         {
             var end = new Endereco { Logradouro = "RUA A", Numero = "10", Bairro = "CENTRO", CMunicipio = 3550308, Municipio = "SAO PAULO", UF = "SP", CEP = "01001-000" };
             var info = new InfoNFe
             {
-                Identificacao = new Identificacao { Numero = numero, Serie = 1, UF = "SP", Municipio = 3550308, Emissao = DateTime.Now.AddDays(-2), NaturezaOperacao = "VENDA", Tipo = 1, Finalidade = 1, FormaEmissao = 1, Ambiente = 1, Consumidor = 1, PresencaConsumidor = 1, Processo = 0 },
+                Identificacao = new Identificacao { Numero = numero, Serie = 1, UF = "SP", Municipio = 3550308, Emissao = DateTime.Now.AddDays(-dias), NaturezaOperacao = "VENDA", Tipo = 1, Finalidade = 1, FormaEmissao = 1, Ambiente = 1, Consumidor = 1, PresencaConsumidor = 1, Processo = 0 },
                 Emitente = new Emitente { CNPJ = Cnpj, IE = "111111111111", Nome = "EMPRESA TESTE SEFAZ LTDA", CRT = 3, Endereco = end },
                 Destinatario = new Destinatario { CNPJ = "33444555000172", RazaoSocial = "CLIENTE", Email = "cliente@teste.com", Endereco = end },
                 Totais = new Total { ICMS = new ICMSTotal { TotalProdutosServicos = 10, TotalNFe = 10 } },
@@ -91,6 +93,11 @@ namespace NFeModelo55.Tests
             Assert.Equal(eTipoDocumentoFiscal.NotaAutorizada, proc.TipoDocFiscal);
             Assert.Equal(nota.Chave, proc.Protocolos.Single().Chave);
             Assert.True(proc.NFes.Single().InfNFe.Assinatura);
+            var salva = new XmlDocument { PreserveWhitespace = true };
+            salva.Load(Path.Combine(Dir, "GuardaNFe", nota.Chave + ".xml"));
+            var assinatura = new SignedXml(salva);
+            assinatura.LoadXml((XmlElement)salva.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl)[0]);
+            Assert.True(assinatura.CheckSignature());
             Assert.Equal(DateTime.Today, proc.NFes[0].InfNFe.Emissao.Date);
             Assert.Contains("<tpAmb>2</tpAmb>", proc.Xml);
             Assert.Contains("<protNFe", nota.Xml);
@@ -122,6 +129,8 @@ namespace NFeModelo55.Tests
         public void ValidarLote_VazioParaNotaValidaOuOMotivo()
         {
             Assert.Equal("", new Sefaz().ValidarLote(Cfg(), Nota(Interlocked.Increment(ref _numero))).Dados);
+            // Dated in an earlier month: the key is built before dhEmi moves to now.
+            Assert.Equal("", new Sefaz().ValidarLote(Cfg(), Nota(Interlocked.Increment(ref _numero), dias: 40)).Dados);
 
             var motivo = new Sefaz().ValidarLote(Cfg(), Nota(Interlocked.Increment(ref _numero), comItens: false)).Dados;
             Assert.Contains("det", motivo);
@@ -178,10 +187,14 @@ namespace NFeModelo55.Tests
             Assert.EndsWith(".pdf", danfe);
             Assert.StartsWith("%PDF", File.ReadAllText(danfe));
 
-            var cce = sefaz.CartaCorrecao(Cfg(), Chave44(lote), "Correcao da quantidade de volumes", 1).Dados;
-            var pdf = sefaz.GeraPdfCCe(Cfg(), cce).Dados;
-            Assert.EndsWith($"CCe{Chave44(lote)}.pdf", pdf);
-            Assert.StartsWith("%PDF", File.ReadAllText(pdf));
+            // One PDF per sequence, each printed from its own event.
+            foreach (var (sequencia, texto) in new[] { (1, "Correcao da quantidade de volumes"), (2, "Correcao da especie dos volumes") })
+            {
+                var cce = sefaz.CartaCorrecao(Cfg(), Chave44(lote), texto, sequencia).Dados;
+                var pdf = sefaz.GeraPdfCCe(Cfg(), cce).Dados;
+                Assert.EndsWith($"CCe{Chave44(lote)}.0{sequencia}.pdf", pdf);
+                Assert.Contains(texto, File.ReadAllText(pdf));
+            }
         }
 
         [Fact]

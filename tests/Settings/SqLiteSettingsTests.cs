@@ -1,7 +1,6 @@
 using System;
 using System.Data.SQLite;
 using System.Linq;
-using System.Reflection;
 using NFeModelo55Emissor.ClientData.Entities;
 using NFeModelo55Emissor.SQLiteRepository;
 using NFeModelo55Emissor.SQLiteRepository.Repositories;
@@ -16,7 +15,6 @@ namespace NFeModelo55.Tests
         static SqLiteSettingsTests()
         {
             SqLiteBaseRepository.Clear();
-            typeof(SqLiteBaseRepository).GetField("_atualizado", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         }
 
         private static Configuracao Config(string cnpj)
@@ -69,6 +67,12 @@ namespace NFeModelo55.Tests
             Assert.Equal(2, repo.GetAll().Count);
             repo.Clear();
             Assert.Empty(repo.GetAll());
+
+            // "Apagar todas" drops the file; the next connection upgrades the new one again.
+            Assert.True(SqLiteBaseRepository.Clear());
+            repo.Set(Config("555"));
+            SqlLiteChaveValorRepository.Instance().Set("apagada", "sim");
+            Assert.Equal("1,2", repo.Get("555").FiltroSeries);
         }
 
         [Fact]

@@ -94,8 +94,11 @@ namespace NFeModelo55.Tests
             var c = Cfg();
             var assinada = Nota(c, out _);
             Assert.StartsWith("<enviNFe", new NFeHandler().Handle(new ValidarLote(c, assinada, new Lote())).Result);
+            // The signature is the authority's check on sending, not the schema validation's.
             var adulterada = assinada.Replace("<vNF>10.00</vNF>", "<vNF>99.00</vNF>");
-            Assert.Contains("Assinatura difere do calculado", new NFeHandler().Handle(new ValidarLote(c, adulterada, new Lote())).Result);
+            Assert.StartsWith("<enviNFe", new NFeHandler().Handle(new ValidarLote(c, adulterada, new Lote())).Result);
+            Autorizar(c, adulterada, out var retorno);
+            Assert.Contains("Assinatura difere do calculado", retorno);
             var incompleta = assinada.Replace("<transp><modFrete>9</modFrete></transp>", "");
             Assert.Contains("transp/modFrete", new NFeHandler().Handle(new ValidarLote(c, incompleta, new Lote())).Result);
         }
@@ -269,8 +272,10 @@ namespace NFeModelo55.Tests
                 var nfe = smtp.Proxima();
                 Assert.True(nfe.Contains("<cliente@teste.local>") && nfe.Contains("<copia@teste.local>") && nfe.Contains($"{chave}-nfe.xml") && nfe.Contains(".pdf"));
 
-                new NFeHandler().Handle(new EnviarCCe(c, chave, "Corrige o endereco do destinatario", 1));
-                Assert.True(new NFeHandler().Handle(new EnviarEmailCCe(c, chave, "cliente@teste.local")).Result);
+                // The CC-e reply carries the note's dest/email, where the desktop app sends its e-mail.
+                var emailDest = Tag(new NFeHandler().Handle(new EnviarCCe(c, chave, "Corrige o endereco do destinatario", 1)).Result, "emailDest");
+                Assert.Equal("cliente@teste.local", emailDest);
+                Assert.True(new NFeHandler().Handle(new EnviarEmailCCe(c, chave, emailDest)).Result);
                 Assert.Contains($"{chave}-cce.xml", smtp.Proxima());
 
                 var anexo = Path.Combine(Dir, "anexo.txt");

@@ -6,7 +6,7 @@ using System.IO;
 
 namespace NFeModelo55Emissor.Sefaz.Commands {
     /// <summary>
-    /// Returns the correction-letter PDF path, or an empty string if the input is not a ProcEvento
+    /// Returns the correction-letter PDF path, or an empty string if the input is not an Evento
     /// or printing fails.
     /// </summary>
     public class GeraPdfCCe : Envio<string> {
@@ -17,7 +17,7 @@ namespace NFeModelo55Emissor.Sefaz.Commands {
 
         internal override string Executar() {
             if (_docfiscal.TipoDocFiscal == eTipoDocumentoFiscal.Evento) {
-                var caminho = Path.Combine(SefazConfig.DiretorioSaida, "CartaCorrecao", $"CCe{_docfiscal.Evento.Retorno.Chave}.pdf");
+                var caminho = Path.Combine(SefazConfig.DiretorioSaida, "CartaCorrecao", $"CCe{_docfiscal.Evento.Retorno.Chave}.{_docfiscal.Evento.Retorno.Sequencia:0#}.pdf");
                 // An existing PDF is reused without printing again.
                 if (File.Exists(caminho) || _tecnohandler.Handle(new ImprimirCCe(Configuracao, Xml, caminho)).Result) {
                     return caminho;

@@ -127,8 +127,9 @@ namespace NFeModelo55Emissor.Sefaz.Commands {
         protected string SalvarXml(string dir, string nomearquivo, string xml) {
             if (Valid) {
                 var caminho = caminhoArquivo(dir, nomearquivo);
-                XmlDocument doc = new XmlDocument();
-                // The content is parsed before saving, so malformed XML throws here.
+                XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
+                // The content is parsed before saving, so malformed XML throws here; its whitespace
+                // is kept so a signed note still verifies.
                 doc.LoadXml(xml);
                 doc.Save(caminho);
                 return Compactar(caminho);

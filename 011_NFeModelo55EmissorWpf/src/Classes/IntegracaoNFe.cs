@@ -60,9 +60,10 @@ namespace NFeModelo55Emissor.Wpf.Classes
                     foreach (var pendencia in Directory.GetFiles(diretorio, "*.json")) {
                         var query = JsonConvert.DeserializeObject<UploadNota>(File.ReadAllText(pendencia));
 
-                        // Only saved uploads whose counter is above 1 are retried here. A failed
-                        // retry raises the counter and rewrites the file under the same name.
-                        if (query.Contador > 1) {
+                        // Saved uploads carry the count of their failed attempts (at least 1) and
+                        // are retried here. A failed retry raises the counter and rewrites the file
+                        // under the same name.
+                        if (query.Contador >= 1) {
                             if (_handler.Handle(query).Result) {
                                 File.Delete(pendencia);
                             }
@@ -116,6 +117,7 @@ namespace NFeModelo55Emissor.Wpf.Classes
             // The file name has one-second resolution, so two failures in the same second write to
             // the same file.
             var nomeArquivo = Path.Combine(recuperarDiretorio(Cnpj), $"{DateTime.Now:yyyy.MM.dd_HH.mm.ss}.json");
+            nfe.Contador++;
 
             File.WriteAllText(nomeArquivo, JsonConvert.SerializeObject(nfe));
         }

@@ -89,7 +89,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
             if (cce != null)
             {
                 var cfg = Utils.GetConfiguracaoDataContract(Utils.CnpjDaChave(cce.Chave));
-                var ret = Utils.GetSefazClient().EnvioEmailNFe(cfg, cce.Chave, cce.Email);
+                var ret = Utils.GetSefazClient().EnvioEmailCCe(cfg, cce.Chave, cce.Email);
             }
             toogleButton(sender);
         }
