@@ -10,7 +10,7 @@ namespace NFeModelo55Emissor.ZalroRen
     /// Helpers for GerarXml. Numbers and dates are written in the invariant culture, so decimals
     /// always use '.' as separator.
     /// </summary>
-    public static class Utils
+    internal static class Utils
     {
         /// <summary>
         /// Keeps only the digits; null stays null.

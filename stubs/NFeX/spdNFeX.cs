@@ -19,8 +19,6 @@ namespace NFeX
         private const string VerAplic = "NFeX-SV";
         private static readonly object _trava = new object();
 
-        private string _cnpjSoftwareHouse;
-        private string _tokenSoftwareHouse;
         // The certificate source assigned last (file or store name) is the one used to sign.
         private bool _certificadoPorNome;
         private string _nomeCertificado;
@@ -56,10 +54,9 @@ namespace NFeX
         public string EmailServidor { get; set; }
         public string EmailUsuario { get; set; }
 
+        // 008 registers the software house here; nothing in this stand-in reads it.
         public void ConfigurarSoftwareHouse(string cnpj, string token)
         {
-            _cnpjSoftwareHouse = cnpj;
-            _tokenSoftwareHouse = token;
         }
 
         private static IEnumerable<PropertyInfo> configuracoes() =>

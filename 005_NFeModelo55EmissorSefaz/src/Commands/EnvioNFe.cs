@@ -87,7 +87,7 @@ namespace NFeModelo55Emissor.Sefaz.Commands {
         }
 
         private bool xmlvalido() {
-            // Flags test: true when either NFe or NFCe bit is set in TipoDocFiscal.
+            // Flags test: true when either the Nota or the NFCe bit is set in TipoDocFiscal.
             var nfe = (_docfiscal.TipoDocFiscal & (eTipoDocumentoFiscal.Nota | eTipoDocumentoFiscal.NFCe)) > 0;
             // An event document is accepted only if at least one invoice still lacks a protocol.
             var cce = _docfiscal.TipoDocFiscal == eTipoDocumentoFiscal.Evento

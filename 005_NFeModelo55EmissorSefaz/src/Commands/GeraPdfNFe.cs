@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace NFeModelo55Emissor.Sefaz.Commands {
     /// <summary>
-    /// Returns the invoice PDF path for an NFeProc; the file is named by the first invoice's key.
+    /// Returns the invoice PDF path for a NotaAutorizada; the file is named by the first invoice's key.
     /// </summary>
     public class GeraPdfNFe : Envio<string> {
 

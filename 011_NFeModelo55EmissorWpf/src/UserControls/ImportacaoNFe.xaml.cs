@@ -3,7 +3,6 @@ using NFeModelo55Emissor.Zalvivo;
 using NFeModelo55Emissor.ZalroRen;
 using NFeModelo55Emissor.Shared.Entities;
 using NFeModelo55Emissor.Wpf.Classes;
-using Utils = NFeModelo55Emissor.Wpf.Classes.Utils;
 using NFeModelo55Emissor.Wpf.SvcSefaz;
 using NFeModelo55Emissor.Wpf.Windows;
 using NFeModelo55Emissor.Xml.Parse;

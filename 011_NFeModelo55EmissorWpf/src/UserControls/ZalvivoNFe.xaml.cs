@@ -6,7 +6,6 @@ namespace NFeModelo55Emissor.Wpf.UserControls
     using NFeModelo55Emissor.SQLiteRepository;
     using NFeModelo55Emissor.SQLiteRepository.Repositories;
     using NFeModelo55Emissor.Wpf.Classes;
-    using Utils = NFeModelo55Emissor.Wpf.Classes.Utils;
     using NFeModelo55Emissor.Wpf.SvcSefaz;
     using NFeModelo55Emissor.Xml.Parse;
     using Forms = System.Windows.Forms;

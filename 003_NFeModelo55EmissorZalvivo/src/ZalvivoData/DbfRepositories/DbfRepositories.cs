@@ -11,7 +11,7 @@ namespace NFeModelo55Emissor.ZalvivoData.DbfRepositories
     /// <summary>
     /// Reads every record of a dBASE (.DBF) file into T. Each field fills the property with the
     /// same name (case ignored); fields without a property are skipped, and so are deleted records.
-    /// Character (C), numeric (N, F), date (D) and logical (L) fields are read; blank values leave
+    /// Character (C), numeric (N, F) and date (D) fields are read; blank values leave
     /// the property at its default.
     /// </summary>
     public class DbfRepositories<T>
@@ -93,8 +93,6 @@ namespace NFeModelo55Emissor.ZalvivoData.DbfRepositories
                     return decimal.Parse(texto, NumberStyles.Float, CultureInfo.InvariantCulture);
                 case 'D':
                     return DateTime.ParseExact(texto, "yyyyMMdd", CultureInfo.InvariantCulture);
-                case 'L':
-                    return "TtYy".IndexOf(texto[0]) >= 0 ? true : "FfNn".IndexOf(texto[0]) >= 0 ? (object)false : null;
                 case 'C':
                     return texto;
                 default:
