@@ -77,8 +77,7 @@ namespace NFeModelo55Emissor.Xml.Parse
                 var ide = infNFe.SelectSingleNode("./nfe:ide", NamespaceManager);
                 var emit = infNFe.SelectSingleNode("./nfe:emit", NamespaceManager);
                 var dest = infNFe.SelectSingleNode("./nfe:dest", NamespaceManager);
-                // getInnerText is called on dest even when dest is null, which throws. Documents
-                // reaching here are expected to have dest.
+                // dest is optional: without it the recipient's fields read as empty.
                 var destDoc = getInnerText(dest, "./nfe:CNPJ");
                 // The recipient document is the CNPJ, falling back to CPF when the CNPJ is empty.
                 if(string.IsNullOrEmpty(destDoc))

@@ -68,12 +68,12 @@ namespace NFeModelo55Emissor.Xml.Parse
         }
 
         /// <summary>
-        /// Missing nodes, empty text and failed conversions all return the default. Conversion uses
-        /// the current culture, so numbers and dates depend on the thread culture.
+        /// Missing parents or nodes, empty text and failed conversions all return the default.
+        /// Conversion uses the current culture, so numbers and dates depend on the thread culture.
         /// </summary>
         protected T getInnerValue<T>(XmlNode parent, string path, T defaulValue)
         {
-            var node = parent.SelectSingleNode(path, NamespaceManager);
+            var node = parent?.SelectSingleNode(path, NamespaceManager);
             if (node == null || string.IsNullOrEmpty(node.InnerText))
             {
                 return defaulValue;

@@ -149,10 +149,9 @@ namespace NFeModelo55Emissor.Xml.Parse
 
         private void parseProts()
         {
-            // getAll takes only the first protNFe per path, so a reply listing several protocols
-            // yields at most one here.
-            var prots = getAll(new[] { "/nfe:retConsReciNFe/nfe:protNFe", "/nfe:nfeProc/nfe:protNFe" });
-            foreach (var prot in prots)
+            // Every protNFe is read, so a reply listing several protocols gives one per note.
+            var prots = Document.SelectNodes("/nfe:retConsReciNFe/nfe:protNFe | /nfe:nfeProc/nfe:protNFe", NamespaceManager);
+            foreach (XmlNode prot in prots)
             {
                 _protocolos.Add(new Protocolo(prot.OuterXml));
             }
@@ -169,10 +168,9 @@ namespace NFeModelo55Emissor.Xml.Parse
 
         private void parseNFes()
         {
-            // Each path contributes at most its first NFe. A batch (enviNFe) with several notes is
-            // read only up to its first.
-            var nfes = getAll(new[] { "/nfe:NFe", "/nfe:enviNFe/nfe:NFe", "/nfe:nfeProc/nfe:NFe" });
-            foreach(var nfe in nfes)
+            // Every NFe is read, so a batch (enviNFe) with several notes gives all of them.
+            var nfes = Document.SelectNodes("/nfe:NFe | /nfe:enviNFe/nfe:NFe | /nfe:nfeProc/nfe:NFe", NamespaceManager);
+            foreach(XmlNode nfe in nfes)
             {
                 _nfes.Add(new NFe(nfe.OuterXml));
             }

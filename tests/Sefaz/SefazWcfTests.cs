@@ -109,6 +109,18 @@ namespace NFeModelo55.Tests
             var vazio = new Sefaz().EnvioNFe(Cfg(), "");
             Assert.False(vazio.Sucesso);
             Assert.Equal("O Xml não pode ser vazio!", vazio.Notificacoes["Xml"]);
+            var config = new SefazConfig(Dir, null, false, "SP", Cnpj, null, Pfx, "1234", "", "");
+            var recusado = new SefazHandler().Handle(new Cmd.EnvioNFe(config, "")).Result;
+            Assert.Equal(NFeModelo55Emissor.Sefaz.Entities.eStatusLote.Rejeitado, recusado.StatusLote);
+            Assert.StartsWith("Xml: O Xml não pode ser vazio!", recusado.Motivo);
+
+            // A submission resumed from its saved status and Evento.xml.
+            var status = new NFeModelo55Emissor.Sefaz.Entities.EnvioEntity { Id = new DateTime(2020, 1, 2, 3, 4, 5), SefazConfig = config };
+            var pasta = Directory.CreateDirectory(Path.Combine(Dir, "Envio_2020.01.02_03.04.05")).FullName;
+            File.WriteAllText(Path.Combine(pasta, "Evento.xml"), Nota(Interlocked.Increment(ref _numero)));
+            File.WriteAllText(Path.Combine(pasta, "status.json"), Newtonsoft.Json.JsonConvert.SerializeObject(status));
+            var retomado = new SefazHandler().Handle(new Cmd.EnvioNFe(config, new FileInfo(Path.Combine(pasta, "status.json")))).Result;
+            Assert.Equal("100", retomado.Notas.Single().Status);
         }
 
         [Fact]
@@ -129,8 +141,11 @@ namespace NFeModelo55.Tests
         public void ValidarLote_VazioParaNotaValidaOuOMotivo()
         {
             Assert.Equal("", new Sefaz().ValidarLote(Cfg(), Nota(Interlocked.Increment(ref _numero))).Dados);
-            // Dated in an earlier month: the key is built before dhEmi moves to now.
-            Assert.Equal("", new Sefaz().ValidarLote(Cfg(), Nota(Interlocked.Increment(ref _numero), dias: 40)).Dados);
+            // Dated in an earlier month: the key takes the month of the new dhEmi.
+            var validacao = new Cmd.ValidaLote(new SefazConfig(Dir, null, false, "SP", Cnpj, null, Pfx, "1234", "", ""), Nota(Interlocked.Increment(ref _numero), dias: 40));
+            Assert.Equal("", new SefazHandler().Handle(validacao).Result);
+            var inf = new ParseDocumentoFiscal(validacao.Xml).NFes[0].InfNFe;
+            Assert.Equal(inf.Emissao.ToString("yyMM"), inf.Chave.Substring(5, 4));
 
             var motivo = new Sefaz().ValidarLote(Cfg(), Nota(Interlocked.Increment(ref _numero), comItens: false)).Dados;
             Assert.Contains("det", motivo);

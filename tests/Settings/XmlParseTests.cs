@@ -34,22 +34,27 @@ namespace NFeModelo55.Tests
             Assert.Equal("10", inf.Numero);
             Assert.Null(inf.Protocolo);
 
-            var lote = new ParseDocumentoFiscal("<enviNFe " + Ns + "><idLote>7</idLote>" + Nota().Replace(" " + Ns, "") + "</enviNFe>");
+            // A batch of two notes, the second without the optional dest group.
+            var semDest = Nota(Chave.Replace("3524", "3523")).Replace(" " + Ns, "");
+            semDest = semDest.Remove(semDest.IndexOf("<dest>"), semDest.IndexOf("</dest>") + 7 - semDest.IndexOf("<dest>"));
+            var lote = new ParseDocumentoFiscal("<enviNFe " + Ns + "><idLote>7</idLote>" + Nota().Replace(" " + Ns, "") + semDest + "</enviNFe>");
             Assert.Equal(eTipoDocumentoFiscal.Lote, lote.TipoDocFiscal);
             Assert.Equal("7", lote.Id);
-            Assert.Single(lote.NFes);
+            Assert.Equal(2, lote.NFes.Count);
+            Assert.Equal("", lote.NFes[1].InfNFe.Destinatario.Documento);
 
             var recibo = new ParseDocumentoFiscal("<retEnviNFe " + Ns + "><cStat>103</cStat><xMotivo>Lote recebido</xMotivo><infRec><nRec>351000</nRec></infRec></retEnviNFe>");
             Assert.Equal(eTipoDocumentoFiscal.Recibo, recibo.TipoDocFiscal);
             Assert.Equal("351000", recibo.Id);
             Assert.Equal("103", recibo.Recibos[0].Status);
 
-            var consulta = new ParseDocumentoFiscal("<retConsReciNFe " + Ns + "><nRec>351000</nRec><cStat>104</cStat><xMotivo>Processado</xMotivo>" + Prot(Chave, "135000") + "</retConsReciNFe>");
+            var consulta = new ParseDocumentoFiscal("<retConsReciNFe " + Ns + "><nRec>351000</nRec><cStat>104</cStat><xMotivo>Processado</xMotivo>" + Prot(Chave, "135000") + Prot(Chave.Replace("3524", "3523"), "135001") + "</retConsReciNFe>");
             Assert.Equal(eTipoDocumentoFiscal.RetornoConsulta, consulta.TipoDocFiscal);
             Assert.Equal("351000", consulta.Id);
             Assert.Equal("104", consulta.Consulta.Status);
             Assert.Equal("NFe" + Chave, consulta.Protocolos[0].Chave);
             Assert.Equal("100", consulta.Protocolos[0].Status);
+            Assert.Equal("135001", consulta.Protocolos[1].Numero);
 
             var proc = new ParseDocumentoFiscal("<nfeProc versao=\"4.00\" " + Ns + ">" + Nota().Replace(" " + Ns, "") + Prot(Chave, "135999") + "</nfeProc>");
             Assert.Equal(eTipoDocumentoFiscal.NotaAutorizada, proc.TipoDocFiscal);

@@ -86,6 +86,12 @@ namespace NFeModelo55.Tests
             var invalida = new Configuracao(null, null, Configuracao.eAmbiente.Homologacao, Dir, "", "");
             Assert.True(invalida.Invalid);
             Assert.Null(new NFeHandler().Handle(new ChaveNFe(invalida, "", info)).Result);
+            // A folder that can't be made under a file leaves the component half set up.
+            var arquivo = Path.Combine(Dir, "arquivo");
+            File.WriteAllText(arquivo, "");
+            var semPasta = new Configuracao(new CertificadoPorArquivo(Copia(), "1234"), new Emitente("SP", Cnpj), Configuracao.eAmbiente.Homologacao, arquivo, "", "");
+            Cfg(pfx: Copia());
+            Assert.True(semPasta.Invalid);
         }
 
         [Fact]
@@ -156,6 +162,7 @@ namespace NFeModelo55.Tests
             Assert.Equal((chave, recibo), (m.Groups["chave"].Value, m.Groups["rec"].Value));
 
             Assert.Equal("106", Tag(new NFeHandler().Handle(new ConsultarReciboNFe(c, "351000000000000")).Result, "cStat"));
+            Assert.NotEqual(new Lote().Id, new Lote().Id);
         }
 
         [Fact]
@@ -203,7 +210,10 @@ namespace NFeModelo55.Tests
             var c = Cfg();
             Autorizada(c, out var chave, out _);
             Assert.Contains("<cStat>135</cStat>", new NFeHandler().Handle(new EnviarManifestacaoNFe(Cfg(Dest), chave, 1, "Confirmo a operacao realizada")).Result);
-            Assert.Contains("<cStat>650</cStat>", new NFeHandler().Handle(new EnviarManifestacaoNFe(c, chave, 1, "Confirmo a operacao realizada")).Result);
+            var nao = new NFeHandler().Handle(new EnviarManifestacaoNFe(Cfg(Dest), chave, 4, "A mercadoria nunca foi entregue")).Result;
+            Assert.Contains("<cStat>135</cStat>", nao);
+            Assert.Matches(@"^\d+$", Tag(nao, "idLote"));
+            Assert.Contains(new EnviarManifestacaoNFe(Cfg(Dest), chave, 0, "Confirmo a operacao realizada").Notifications, n => n.Property == "Tipo");
         }
 
         [Fact]

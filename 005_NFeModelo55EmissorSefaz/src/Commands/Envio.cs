@@ -39,13 +39,14 @@ namespace NFeModelo55Emissor.Sefaz.Commands {
 
         /// <summary>
         /// Resumes from a saved JSON status; the XML comes from Evento.xml in that status's folder
-        /// and _docfiscal is not parsed here.
+        /// and is parsed into _docfiscal before Validar, as in the other constructor.
         /// </summary>
         public Envio(SefazConfig sefazConfig, FileInfo arquivoevento) : base(sefazConfig) {
             using (StreamReader sr = arquivoevento.OpenText()) {
                 EnvioStatus = JsonConvert.DeserializeObject<EnvioEntity>(sr.ReadToEnd());
             }
             Xml = Carregar("Evento.xml");
+            _docfiscal = new ParseDocumentoFiscal(Xml);
             Validar();
         }
 

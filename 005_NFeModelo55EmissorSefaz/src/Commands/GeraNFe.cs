@@ -54,8 +54,8 @@ namespace NFeModelo55Emissor.Sefaz.Commands {
                         var parse = new ParseDocumentoFiscal(xml);
                         var node = parse.Document.ImportNode(prot.Document.DocumentElement, true);
                         parse.Document.DocumentElement.AppendChild(node);
-                        // Add throws if the same key appears in two protocols.
-                        _nfesProc.Add(prot.Chave, parse.Xml);
+                        // A key found in two protocols, e.g. in two saved query replies, keeps the last.
+                        _nfesProc[prot.Chave] = parse.Xml;
                         if (nota != null)
                             nota.Xml = parse.Xml;
 

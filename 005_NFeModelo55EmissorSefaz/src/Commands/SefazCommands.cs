@@ -294,6 +294,7 @@ namespace NFeModelo55Emissor.Sefaz.Commands
         private string _destinatario;
         private string _anexo;
         private string _arquivopdf;
+        private bool _pdftemporario;
 
         public EnvioEmailNFe(SefazConfig config, string chave, string destinatario) : this(config, chave, destinatario, null) { }
         public EnvioEmailNFe(SefazConfig config, string chave, string destinatario, string anexo) : base(config)
@@ -317,6 +318,8 @@ namespace NFeModelo55Emissor.Sefaz.Commands
                 _nfe = taskHandler.Handle(new CarregarNFe(Configuracao, _chave)).Result;
 
                 GeraPdfNFe nFe = new GeraPdfNFe(SefazConfig, _nfe.Xml);
+                // A Danfe already kept in the output folder is reused and stays there.
+                _pdftemporario = !System.IO.File.Exists(System.IO.Path.Combine(SefazConfig.DiretorioSaida, "Danfe", $"NFe{_nfe.Chave}.pdf"));
                 _arquivopdf = nFe.Executar();
 
                 // All three files must exist, or the command becomes invalid and Executar returns
@@ -341,9 +344,10 @@ namespace NFeModelo55Emissor.Sefaz.Commands
                 {
                     bool retorno = _tecnohandler.Handle(new EnviarEmailNFeAnexo(Configuracao, _arquivopdf, _nfe.Arquivo, _anexo, _destinatario)).Result;
 
-                    // The generated PDF is temporary and is removed after the send, whatever the
+                    // A PDF generated here is temporary and is removed after the send, whatever the
                     // result. An exception from the send leaves it on disk.
-                    System.IO.File.Delete(_arquivopdf);
+                    if (_pdftemporario)
+                        System.IO.File.Delete(_arquivopdf);
 
                     return retorno;
                 }

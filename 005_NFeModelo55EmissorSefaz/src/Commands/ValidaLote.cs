@@ -34,11 +34,11 @@ namespace NFeModelo55Emissor.Sefaz.Commands {
         private void assinarNota() {
             // Only the first invoice is checked; others in the input are ignored.
             var nota = new ParseDocumentoFiscal(Xml).NFes.First();
-            var chave = criarChave(nota.InfNFe);
-            // The key is built before environment and issue time change here, unlike EnvioNFe,
-            // which sets them first.
+            // Environment and issue time are set before the key is built, as in EnvioNFe, since
+            // the key carries the issue month.
             nota.AlterarAmbiente(SefazConfig.Producao);
             nota.AlterarEmissao(System.DateTime.Now);
+            var chave = criarChave(nota.InfNFe);
             nota.AlterarChave(chave);
             var assinarCmnd = new AssinarNFe(Configuracao, nota.Xml);
             Xml = _tecnohandler.Handle(assinarCmnd).Result;

@@ -193,11 +193,14 @@ namespace NFeModelo55Emissor.Sefaz.Handlers
         {
             StringBuilder erro = new StringBuilder();
 
+            // The command's own notifications are taken first, so an invalid batch is not sent.
+            AddNotifications(command);
             if (Valid)
             {
                 try
                 {
                     EnvioEntity lote = command.Executar();
+                    // Only what the send raised, since the command had no notification before it.
                     AddNotifications(command);
 
                     // Polling starts only when the send left the batch in Enviado and no
@@ -220,6 +223,7 @@ namespace NFeModelo55Emissor.Sefaz.Handlers
                 catch (Exception e)
                 {
                     Log(e);
+                    AddNotification("Exceção", e.Message);
                 }
             }
 

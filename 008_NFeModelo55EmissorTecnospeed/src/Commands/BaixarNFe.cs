@@ -9,9 +9,9 @@ namespace NFeModelo55Emissor.Tecnospeed.Commands
         private ArquivoNFe _arquivo;
         public BaixarNFe(Configuracao configuracao, string chave) : base(configuracao)
         {
-            // The key is only checked for format. Its notifications are not added here, so a bad
-            // key does not stop Executar.
+            // The key is only checked for format; a bad key stops Executar.
             _arquivo = new ArquivoNFe(chave);
+            AddNotifications(_arquivo);
         }
 
         internal override string Executar()

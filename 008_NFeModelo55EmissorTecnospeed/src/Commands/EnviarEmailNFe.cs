@@ -45,6 +45,7 @@ namespace NFeModelo55Emissor.Tecnospeed.Commands
                 }
                 catch (Exception ex)
                 {
+                    AddNotification("Exceção", ex.Message);
                     return false;
                 }
             }

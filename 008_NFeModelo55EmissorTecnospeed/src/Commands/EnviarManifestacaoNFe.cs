@@ -22,7 +22,7 @@ namespace NFeModelo55Emissor.Tecnospeed.Commands
             AddNotifications(_arquivo);
             AddNotifications(new Contract()
                 .Requires()
-                .IsBetween(Tipo, 0, 4, "Tipo", "Tipo de manifestação inválida (1: Confirmação da operação. 2: Ciência da operação. 3: Desconhecimento da operação. 4: Operação não Realizada)")
+                .IsBetween(Tipo, 1, 4, "Tipo", "Tipo de manifestação inválida (1: Confirmação da operação. 2: Ciência da operação. 3: Desconhecimento da operação. 4: Operação não Realizada)")
                 .HasMinLen(Justificativa, 15, "Justificativa", "A justificativa deve conter mais que 15 caracteres"));
         }
 
@@ -39,13 +39,14 @@ namespace NFeModelo55Emissor.Tecnospeed.Commands
         {
             if (Valid)
             {
-                // A new batch only supplies an id for the event.
+                // A new batch only supplies an id for the event; it is kept within the int range
+                // the call takes, so it never turns negative.
                 var lote = new Lote();
 
                 // The event time is local time without an offset; the offset is passed separately
                 // through the "zzz" format, for example "-03:00".
                 return SpdNFe.Instance().NFe.EnviarManifestacaoDestinatario((int)Tipo, _arquivo.Chave, Configuracao.Emitente.CNPJ,
-                    Justificativa, DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"), (int)lote.Id, DateTime.Today.ToString("zzz"), "91");
+                    Justificativa, DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"), (int)(lote.Id % int.MaxValue), DateTime.Today.ToString("zzz"), "91");
             }
             return "";
         }

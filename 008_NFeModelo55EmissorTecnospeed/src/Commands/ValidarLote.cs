@@ -29,13 +29,17 @@ namespace NFeModelo55Emissor.Tecnospeed.Commands
             {
                 idLote = idLote.Substring(idLote.Length - 15, 15);
             }
-            // Schema validation is switched on only around this call and switched off again so
-            // later sends are not affected.
+            // Schema validation is switched on only around this call and switched off again, even
+            // when it throws, so later sends are not affected.
             SpdNFe.Instance().NFe.ValidarEsquemaAntesEnvio = true;
-
-            string retorno = SpdNFe.Instance().NFe.ValidarLoteParaEnvio(idLote, _xml);
-            SpdNFe.Instance().NFe.ValidarEsquemaAntesEnvio = false;
-            return retorno;
+            try
+            {
+                return SpdNFe.Instance().NFe.ValidarLoteParaEnvio(idLote, _xml);
+            }
+            finally
+            {
+                SpdNFe.Instance().NFe.ValidarEsquemaAntesEnvio = false;
+            }
         }
     }
 }

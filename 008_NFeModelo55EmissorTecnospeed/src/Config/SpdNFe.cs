@@ -46,11 +46,11 @@ namespace NFeModelo55Emissor.Tecnospeed.Config
         {
             if (_spdNFe == null)
             {
-                // The null check is not repeated inside the lock. Two threads that both see null
-                // can each build and configure their own instance, and the last one assigned is
-                // kept.
+                // The null check is repeated inside the lock, so two threads that both saw null
+                // build and configure one instance.
                 lock (_locker)
                 {
+                    if (_spdNFe != null) return _spdNFe;
                     _spdNFe = new SpdNFe();
                     _spdNFe.NFe.ConfigurarSoftwareHouse("00000000000000", "");
                     _spdNFe.NFe.LoadConfig(Path.Combine(_configdir, "nfeConfig.ini"));

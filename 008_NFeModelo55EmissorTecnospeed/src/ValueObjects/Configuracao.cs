@@ -94,6 +94,8 @@ namespace NFeModelo55Emissor.Tecnospeed.ValueObjects
             {
                 Log(e.Message);
                 Log(e.StackTrace);
+                // A component left partly configured makes this configuration invalid.
+                AddNotification("Exceção", e.Message);
             }
         }
 

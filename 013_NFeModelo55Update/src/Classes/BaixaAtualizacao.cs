@@ -31,7 +31,9 @@ namespace NFeModelo55Update.Classes
 
         private static ulong RecuperarNumeroVersao(string label)
         {
-            var match = regex.Match(label);
+            // No version resource, or fewer than four parts, counts as version 0.
+            var match = regex.Match(label ?? "");
+            if (!match.Success) return 0;
             return ulong.Parse(match.Groups["p1"].Value) << 48 |
                 ulong.Parse(match.Groups["p2"].Value) << 32 |
                 ulong.Parse(match.Groups["p3"].Value) << 16 |
@@ -183,6 +185,8 @@ namespace NFeModelo55Update.Classes
         {
             var dest = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal),
                 Path.GetFileName(this.NomeCompleto));
+            // An installer that is no longer there has nothing to move or run by hand.
+            if (!File.Exists(this.NomeCompleto)) return;
 
             if (File.Exists(dest))
             {
