@@ -167,19 +167,19 @@ namespace NFeModelo55Emissor.Wpf
                     try
                     {
                         Classes.IntegracaoNFe.EnviarPendenciasSalvas();
-
-                        // The loop sleeps in 1-second steps so that _stop is noticed within about
-                        // a second. Sixty steps give roughly one minute between sends.
-                        for (int i = 0; (i < 60) && !_stop; ++i)
-                        {
-                            Thread.Sleep(1000);
-                        }
                     }
                     catch (Exception ex)
                     {
                         // The error is logged and the loop keeps running, so one failed send does
                         // not end the background worker.
                         Utils.Log(ex);
+                    }
+
+                    // The loop sleeps in 1-second steps so that _stop is noticed within about
+                    // a second. Sixty steps give roughly one minute between sends.
+                    for (int i = 0; (i < 60) && !_stop; ++i)
+                    {
+                        Thread.Sleep(1000);
                     }
                 }
             });

@@ -114,9 +114,9 @@ namespace NFeModelo55Emissor.Wpf.Classes
         }
 
         private void salvarPendenciaEnvio(UploadNota nfe) {
-            // The file name has one-second resolution, so two failures in the same second write to
-            // the same file.
-            var nomeArquivo = Path.Combine(recuperarDiretorio(Cnpj), $"{DateTime.Now:yyyy.MM.dd_HH.mm.ss}.json");
+            // The time stamp has one-second resolution, so a new Guid keeps two failures in the
+            // same second in separate files.
+            var nomeArquivo = Path.Combine(recuperarDiretorio(Cnpj), $"{DateTime.Now:yyyy.MM.dd_HH.mm.ss}_{Guid.NewGuid():N}.json");
             nfe.Contador++;
 
             File.WriteAllText(nomeArquivo, JsonConvert.SerializeObject(nfe));

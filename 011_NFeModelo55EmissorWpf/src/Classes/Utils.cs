@@ -90,9 +90,9 @@ namespace NFeModelo55Emissor.Wpf.Classes
                 }
 
                 string[] _imageExtensions = new string[] { ".jpg", ".png", ".bmp" };
-                // The extension check is case-sensitive, so a ".PNG" logo is also cleared.
+                // The extension check ignores case, so a ".PNG" logo is kept.
                 if (!string.IsNullOrEmpty(configuracao.Logotipo)
-                 && !_imageExtensions.Contains(Path.GetExtension(configuracao.Logotipo)))
+                 && !_imageExtensions.Contains(Path.GetExtension(configuracao.Logotipo).ToLowerInvariant()))
                 {
                     configuracao.Logotipo = "";
                 }
@@ -300,6 +300,7 @@ namespace NFeModelo55Emissor.Wpf.Classes
                     else
                     {
                         combo.SelectedIndex = -1;
+                        combo.IsReadOnly = false;
                     }
                 }
             }
@@ -325,11 +326,12 @@ namespace NFeModelo55Emissor.Wpf.Classes
         public static void ProcurarDiretorio(this TextBox txtbox)
         {
             var browser = new System.Windows.Forms.FolderBrowserDialog();
-            // Cancelling the dialog clears the text before the folder is tested.
-            txtbox.Text = browser.ShowDialog() == System.Windows.Forms.DialogResult.OK
-                ? browser.SelectedPath
-                : "";
-            TestaDiretorio(txtbox);
+            // Cancelling the dialog keeps the text and skips the folder test.
+            if (browser.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            {
+                txtbox.Text = browser.SelectedPath;
+                TestaDiretorio(txtbox);
+            }
         }
 
         public static bool TestaDiretorio(this TextBox txtbox)

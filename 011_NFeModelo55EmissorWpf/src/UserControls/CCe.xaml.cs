@@ -88,8 +88,26 @@ namespace NFeModelo55Emissor.Wpf.UserControls
             var cce = this.DataContext as CCeInfo;
             if (cce != null)
             {
-                var cfg = Utils.GetConfiguracaoDataContract(Utils.CnpjDaChave(cce.Chave));
-                var ret = Utils.GetSefazClient().EnvioEmailCCe(cfg, cce.Chave, cce.Email);
+                try
+                {
+                    var cfg = Utils.GetConfiguracaoDataContract(Utils.CnpjDaChave(cce.Chave));
+                    var ret = Utils.GetSefazClient().EnvioEmailCCe(cfg, cce.Chave, cce.Email);
+                    // Dados flags the send itself; once sent, the e-mail button is hidden.
+                    if (ret.Sucesso && ret.Dados)
+                    {
+                        cce.EmailEnviado = true;
+                        btEmail.Visibility = Visibility.Collapsed;
+                    }
+                    else
+                    {
+                        MessageBox.Show("Falha ao enviar o e-mail! Por favor, verifique suas configurações de envio de e-mail.");
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Utils.Log(ex);
+                    MessageBox.Show("Falha ao enviar o e-mail! Por favor, verifique suas configurações de envio de e-mail.");
+                }
             }
             toogleButton(sender);
         }
@@ -102,9 +120,17 @@ namespace NFeModelo55Emissor.Wpf.UserControls
             var cce = this.DataContext as CCeInfo;
             if (cce != null)
             {
-                var filename = getPdfName(cce);
-                if (System.IO.File.Exists(filename))
-                    System.Diagnostics.Process.Start(filename);
+                try
+                {
+                    var filename = getPdfName(cce);
+                    if (System.IO.File.Exists(filename))
+                        System.Diagnostics.Process.Start(filename);
+                }
+                catch (Exception ex)
+                {
+                    Utils.Log(ex);
+                    MessageBox.Show("Ocorreu um erro ao gerar o PDF! Tente novamente.", "Exceção", MessageBoxButton.OK, MessageBoxImage.Hand);
+                }
             }
             toogleButton(sender);
         }

@@ -30,10 +30,10 @@ namespace NFeModelo55Emissor.Wpf.UserControls
         static CancelamentoNFe()
         {
             _url = ConfigurationManager.AppSettings["UrlGerenciadorNotas"];
-            // None of these patterns is anchored, so IsMatch is true when the text merely contains
-            // a matching run, e.g. any 44 consecutive digits.
+            // Only the number pattern is anchored, and at nine digits it always fits an int; the
+            // others match when the text merely contains a matching run, e.g. any 44 consecutive digits.
             _rxchave = new Regex(@"\d{44}");
-            _rxnum = new Regex(@"\d{1,10}");
+            _rxnum = new Regex(@"^\d{1,9}$");
             _rxemail = new Regex(@"([a-zA-Z0-9_\-\.]+)@((\[[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}\.)|(([a-zA-Z0-9\-]+\.)+))([a-zA-Z]{2,4}|[0-9]{1,3})");
             // Missing or unparsable setting leaves _zalvivo false, which selects the service
             // search.
@@ -252,14 +252,14 @@ namespace NFeModelo55Emissor.Wpf.UserControls
                 {
                     try
                     {
-                        // An exception here propagates to btnCancelar_Click, which logs it, so the
-                        // upload and the local record update below are skipped even though the
-                        // cancellation event was accepted.
+                        // A failed e-mail is logged and reported, so the upload and the local
+                        // record update below still run for the accepted cancellation.
                         clientSefaz.EnvioEmailCancelamento(config, tbChave.Text, tbEmail.Text);
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-                        throw;
+                        Utils.Log(ex);
+                        MessageBox.Show("Falha ao enviar o e-mail! Por favor, verifique suas configurações de envio de e-mail.");
                     }
 
                     // PedidoId stays empty when the invoice came from the local repository,
@@ -374,6 +374,8 @@ namespace NFeModelo55Emissor.Wpf.UserControls
             // Only result fields are cleared; the search inputs are kept so they can be read by
             // the search below.
             tbChave.Text = tbNumero.Text = tbSerie.Text = tbDestinatario.Text = tbProtocolo.Text = tbEmail.Text = tbMensagem.Text = "";
+            btnCancelar.IsEnabled = tbJustificativa.IsEnabled = false;
+            _pedido.Clear();
 
             if (_zalvivo)
             {

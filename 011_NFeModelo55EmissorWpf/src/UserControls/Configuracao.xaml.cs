@@ -299,9 +299,9 @@ namespace NFeModelo55Emissor.Wpf.UserControls
                 }
 
                 Utils.RefreshCombosCnpj();
-                // _config still points at the old entity here, so the form keeps showing its
-                // values.
-                this.setFormConfig();
+                // Reloading the list also replaces _config with a fresh blank entity, so the
+                // deleted values are neither listed nor saved again.
+                this.bindConfigList();
             }
         }
 
@@ -370,32 +370,42 @@ namespace NFeModelo55Emissor.Wpf.UserControls
             // re-enables it.
             this.toogleButton(sender as Button);
 
-            SvcTecno.TecnospeedClient tecno = new SvcTecno.TecnospeedClient();
-
-            // Unsaved edits are stored first, because the remote test uses the configuration saved
-            // on the service.
-            if (this.btnEmailSalvar.IsEnabled)
+            try
             {
-                if (MessageBox.Show("Antes de testar a configuração de e-mail os dados serão salvos! Deseja continuar?", "Atenção", MessageBoxButton.YesNo,
-                    MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.No)
+                SvcTecno.TecnospeedClient tecno = new SvcTecno.TecnospeedClient();
+
+                // Unsaved edits are stored first, because the remote test uses the configuration saved
+                // on the service.
+                if (this.btnEmailSalvar.IsEnabled)
                 {
-                    this.toogleButton(sender as Button);
-                    return;
+                    if (MessageBox.Show("Antes de testar a configuração de e-mail os dados serão salvos! Deseja continuar?", "Atenção", MessageBoxButton.YesNo,
+                        MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.No)
+                    {
+                        this.toogleButton(sender as Button);
+                        return;
+                    }
+
+                    tecno.SetEmailConfig(this.getFormEmail());
+                    this.btnEmailCancelar.IsEnabled = this.btnEmailSalvar.IsEnabled = false;
                 }
 
-                tecno.SetEmailConfig(this.getFormEmail());
-                this.btnEmailCancelar.IsEnabled = this.btnEmailSalvar.IsEnabled = false;
+                string retorno = tecno.TestarEmailConfig(this.tbEmailRemetente.Text);
+
+                // The service returns an empty string on success and an error message otherwise.
+                if (string.IsNullOrEmpty(retorno))
+                {
+                    retorno = "Conta de E-mail configurada com sucesso!";
+                }
+
+                MessageBox.Show(retorno);
             }
-
-            string retorno = tecno.TestarEmailConfig(this.tbEmailRemetente.Text);
-
-            // The service returns an empty string on success and an error message otherwise.
-            if (string.IsNullOrEmpty(retorno))
+            catch (Exception ex)
             {
-                retorno = "Conta de E-mail configurada com sucesso!";
+                Utils.Log(ex);
+                MessageBox.Show("Não foi possível testar a configuração de e-mail! Verifique a porta informada e o acesso ao servidor WCF.", "Exceção",
+                    MessageBoxButton.OK, MessageBoxImage.Hand);
             }
 
-            MessageBox.Show(retorno);
             this.toogleButton(sender as Button);
         }
 
@@ -404,8 +414,18 @@ namespace NFeModelo55Emissor.Wpf.UserControls
             // The defaults are pushed to the service at once, so the buttons start out disabled.
             this.btnEmailCancelar.IsEnabled = this.btnEmailSalvar.IsEnabled = false;
             this.resetFormEmail();
-            SvcTecno.TecnospeedClient tecno = new SvcTecno.TecnospeedClient();
-            tecno.SetEmailConfig(this.getFormEmail());
+
+            try
+            {
+                SvcTecno.TecnospeedClient tecno = new SvcTecno.TecnospeedClient();
+                tecno.SetEmailConfig(this.getFormEmail());
+            }
+            catch (Exception ex)
+            {
+                Utils.Log(ex);
+                MessageBox.Show("Não foi possível salvar a configuração de e-mail! Verifique o acesso ao servidor WCF.", "Exceção",
+                    MessageBoxButton.OK, MessageBoxImage.Hand);
+            }
         }
 
         private void btnEmailCancelar_Click(object sender, RoutedEventArgs e)
@@ -418,9 +438,18 @@ namespace NFeModelo55Emissor.Wpf.UserControls
 
         private void btnEmailSalvar_Click(object sender, RoutedEventArgs e)
         {
-            SvcTecno.TecnospeedClient tecno = new SvcTecno.TecnospeedClient();
-            tecno.SetEmailConfig(this.getFormEmail());
-            this.btnEmailCancelar.IsEnabled = this.btnEmailSalvar.IsEnabled = false;
+            try
+            {
+                SvcTecno.TecnospeedClient tecno = new SvcTecno.TecnospeedClient();
+                tecno.SetEmailConfig(this.getFormEmail());
+                this.btnEmailCancelar.IsEnabled = this.btnEmailSalvar.IsEnabled = false;
+            }
+            catch (Exception ex)
+            {
+                Utils.Log(ex);
+                MessageBox.Show("Não foi possível salvar a configuração de e-mail! Verifique a porta informada e o acesso ao servidor WCF.", "Exceção",
+                    MessageBoxButton.OK, MessageBoxImage.Hand);
+            }
         }
         #endregion Eventos do Email
 

@@ -108,6 +108,11 @@ namespace NFeModelo55Emissor.Wpf.UserControls
             {
                 MessageBox.Show(ex.Message, "Exceção", MessageBoxButton.OK, MessageBoxImage.Hand);
             }
+            catch (Exception ex)
+            {
+                Utils.Log(ex);
+                MessageBox.Show("Ocorreu uma exceção ao listar as cartas de correção! Tente novamente ou entre em contato com nosso suporte.", "Exceção", MessageBoxButton.OK, MessageBoxImage.Hand);
+            }
             this.toogleButton(sender);
         }
 
@@ -147,7 +152,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
                                 // se o evento foi homologado pela Receita, então aplique as alterações no XML da NFe 
                                 if (Utils.EventoHomologado(parse.Evento.Retorno))
                                 {
-                                    if (item.Pedido != null)
+                                    if (item.Pedido.PedidoId != Guid.Empty)
                                     {
                                         var ig = new IntegracaoNFe(item.Pedido.PedidoId, item.Chave, item.XmlRecebido);
                                         // The 0# format pads the sequence to two digits: key K

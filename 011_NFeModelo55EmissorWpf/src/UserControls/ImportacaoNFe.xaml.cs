@@ -83,31 +83,39 @@ namespace NFeModelo55Emissor.Wpf.UserControls
 		{
 			toogleButton (sender);
 
-			// Cancellation needs at least 15 non-blank characters of justification; a shorter text
-			// stops here without calling the service.
-			if(tbJustificativa.Text.Trim().Length < 15)
+			try
 			{
-				msgErro("O campo justificativa deve conter ao menos 15 caracteres");
-				toogleButton (sender);
-				return;
-			}
-
-			// The cancel button is only enabled by formNFe, so _parse holds an invoice with at
-			// least one NFe here.
-			var infNFe = _parse.NFes.First().InfNFe;
-			var _edoc = new SefazClient();
-			var retorno = _edoc.CancelaNFe(Utils.GetConfiguracaoDataContract(infNFe.CNPJ), infNFe.Chave, infNFe.Protocolo, tbJustificativa.Text, 1);
-
-			if (retorno.Sucesso)
-			{
-				var parse = new ParseDocumentoFiscal(retorno.Dados);
-
-				if (parse.TipoDocFiscal == eTipoDocumentoFiscal.Evento)
+				// Cancellation needs at least 15 non-blank characters of justification; a shorter text
+				// stops here without calling the service.
+				if(tbJustificativa.Text.Trim().Length < 15)
 				{
-					msgSucesso(String.Format("{0} - {1}", parse.Evento.Retorno.Status, parse.Evento.Retorno.Motivo));
+					msgErro("O campo justificativa deve conter ao menos 15 caracteres");
+					toogleButton (sender);
+					return;
 				}
+
+				// The cancel button is only enabled by formNFe, so _parse holds an invoice with at
+				// least one NFe here.
+				var infNFe = _parse.NFes.First().InfNFe;
+				var _edoc = new SefazClient();
+				var retorno = _edoc.CancelaNFe(Utils.GetConfiguracaoDataContract(infNFe.CNPJ), infNFe.Chave, infNFe.Protocolo, tbJustificativa.Text, 1);
+
+				if (retorno.Sucesso)
+				{
+					var parse = new ParseDocumentoFiscal(retorno.Dados);
+
+					if (parse.TipoDocFiscal == eTipoDocumentoFiscal.Evento)
+					{
+						msgSucesso(String.Format("{0} - {1}", parse.Evento.Retorno.Status, parse.Evento.Retorno.Motivo));
+					}
+				}
+				else { msgErro("Ocorreu uma exceção ao cancelar a nota! Tente novamente ou entre em contato com nosso suporte."); }
 			}
-			else { msgErro("Ocorreu uma exceção ao cancelar a nota! Tente novamente ou entre em contato com nosso suporte."); }
+			catch (Exception ex)
+			{
+				Utils.Log(ex);
+				msgErro(ex.Message);
+			}
 
 			toogleButton (sender);
 		}
@@ -116,21 +124,29 @@ namespace NFeModelo55Emissor.Wpf.UserControls
 		{
 			toogleButton (sender);
 
-			switch (_parse.TipoDocFiscal)
+			try
 			{
-				case eTipoDocumentoFiscal.NotaAutorizada:
-					integracaoNFe();
-					break;
+				switch (_parse.TipoDocFiscal)
+				{
+					case eTipoDocumentoFiscal.NotaAutorizada:
+						integracaoNFe();
+						break;
 
-				case eTipoDocumentoFiscal.Evento:
-					integracaoEvento();
-					break;
+					case eTipoDocumentoFiscal.Evento:
+						integracaoEvento();
+						break;
+				}
+			}
+			catch (Exception ex)
+			{
+				Utils.Log(ex);
+				msgErro(ex.Message);
 			}
 
 			toogleButton (sender);
 		}
 
-		private void btnEnviar_Click (object sender, RoutedEventArgs e)
+		private async void btnEnviar_Click (object sender, RoutedEventArgs e)
 		{
 			toogleButton (sender);
 
@@ -140,9 +156,17 @@ namespace NFeModelo55Emissor.Wpf.UserControls
 
 			UpdateLayout();
 
-			// enviarNFe is not awaited, so the button is re-enabled while the send may still be
-			// running; enviarNFe resets the cursor itself when it ends.
-			enviarNFe();
+			// enviarNFe is awaited, so the button stays disabled until the send ends and a failure
+			// is shown in the message area.
+			try
+			{
+				await enviarNFe();
+			}
+			catch (Exception ex)
+			{
+				Utils.Log(ex);
+				msgErro(ex.Message);
+			}
 
 			toogleButton (sender);
 		}
@@ -151,26 +175,34 @@ namespace NFeModelo55Emissor.Wpf.UserControls
 		{
 			toogleButton (sender);
 
-			var config = Utils.GetConfiguracaoDataContract(_parse.NFes.First().InfNFe.CNPJ);
-			var infNFe = _parse.NFes[0].InfNFe;
-			// Strips every non-digit so the file name is built from the bare key, e.g.
-			// "NFe3519..." becomes "3519...".
-			var cChaveNFe = Regex.Replace(infNFe.Chave, @"\D", "");
-			var arqComErro = new FileInfo($@"{Path.Combine(config.DiretorioTecno, "Tecnospeed", @"XmlDestinatario", $@"{cChaveNFe}-nfe.xml")}");
-
-			// The XML is written only if the file is missing, so an existing file with the same
-			// key is kept as it is.
-			if (!arqComErro.Exists)
+			try
 			{
-				File.WriteAllText(arqComErro.FullName, _parse.Xml);
+				var config = Utils.GetConfiguracaoDataContract(_parse.NFes.First().InfNFe.CNPJ);
+				var infNFe = _parse.NFes[0].InfNFe;
+				// Strips every non-digit so the file name is built from the bare key, e.g.
+				// "NFe3519..." becomes "3519...".
+				var cChaveNFe = Regex.Replace(infNFe.Chave, @"\D", "");
+				var arqComErro = new FileInfo($@"{Path.Combine(config.DiretorioTecno, "Tecnospeed", @"XmlDestinatario", $@"{cChaveNFe}-nfe.xml")}");
+
+				// The XML is written only if the file is missing, so an existing file with the same
+				// key is kept as it is.
+				if (!arqComErro.Exists)
+				{
+					File.WriteAllText(arqComErro.FullName, _parse.Xml);
+				}
+
+				var retorno = Utils.GetSefazClient().EnvioEmailNFe(config, infNFe.Chave, infNFe.Destinatario.Email);
+
+				// Dados is a flag for the send itself, and when it is false, no message is shown.
+				if (retorno.Sucesso && retorno.Dados)
+				{ 
+					msgSucesso($"Os dados da nota fiscal {infNFe.Chave} foram enviados com sucesso para o email {infNFe.Destinatario.Email}!"); 
+				}
 			}
-
-			var retorno = Utils.GetSefazClient().EnvioEmailNFe(config, infNFe.Chave, infNFe.Destinatario.Email);
-
-			// Dados is a flag for the send itself, and when it is false, no message is shown.
-			if (retorno.Sucesso && retorno.Dados)
-			{ 
-				msgSucesso($"Os dados da nota fiscal {infNFe.Chave} foram enviados com sucesso para o email {infNFe.Destinatario.Email}!"); 
+			catch (Exception ex)
+			{
+				Utils.Log(ex);
+				msgErro(ex.Message);
 			}
 
 			toogleButton (sender);
@@ -185,15 +217,23 @@ namespace NFeModelo55Emissor.Wpf.UserControls
 		{
 			toogleButton (sender);
 
-			switch (_parse.TipoDocFiscal)
+			try
 			{
-				case eTipoDocumentoFiscal.NotaAutorizada:
-					reimprimirDanfe();
-					break;
+				switch (_parse.TipoDocFiscal)
+				{
+					case eTipoDocumentoFiscal.NotaAutorizada:
+						reimprimirDanfe();
+						break;
 
-				case eTipoDocumentoFiscal.Evento:
-					reimprimirCCe();
-					break;
+					case eTipoDocumentoFiscal.Evento:
+						reimprimirCCe();
+						break;
+				}
+			}
+			catch (Exception ex)
+			{
+				Utils.Log(ex);
+				msgErro(ex.Message);
 			}
 
 			toogleButton (sender);

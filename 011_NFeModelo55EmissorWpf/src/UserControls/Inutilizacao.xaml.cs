@@ -142,6 +142,11 @@ namespace NFeModelo55Emissor.Wpf.UserControls
             {
                 msgErro(aex.Message);
             }
+            catch (Exception ex)
+            {
+                Utils.Log(ex);
+                msgErro("Ocorreu uma exceção ao inutilizar os números! Não foi possível acessar o serviço de inutilização.");
+            }
 
             toogleButton(sender);
         }

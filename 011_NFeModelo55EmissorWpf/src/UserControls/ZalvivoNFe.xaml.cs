@@ -274,11 +274,11 @@ namespace NFeModelo55Emissor.Wpf.UserControls
             var lbNota = ((Button)e.Source).DataContext as Nota;
             var nfe = this._importacao.Notas.Where(i => i.Destinatario.CNPJ == lbNota.CliCnpj && i.Identificacao.Numero == lbNota.Numero &&
                                         i.Identificacao.Serie == lbNota.Serie).First();
-            var gerarXml = new GerarXml(nfe);
-            // Id is a fresh Guid for each Nota row, and every bindNotas call recreates the rows.
-            var envio = new EnvioNFe(nfe.Emitente.CNPJ, lbNota.Id, gerarXml.GetXml().OuterXml);
             try
             {
+                var gerarXml = new GerarXml(nfe);
+                // Id is a fresh Guid for each Nota row, and every bindNotas call recreates the rows.
+                var envio = new EnvioNFe(nfe.Emitente.CNPJ, lbNota.Id, gerarXml.GetXml().OuterXml);
                 envio.Enviar();
                 // Results go onto the imported note because bindNotas rebuilds the rows from it.
                 nfe.Chave = envio.Chave;
