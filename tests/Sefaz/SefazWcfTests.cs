@@ -46,6 +46,9 @@ namespace NFeModelo55.Tests
             CompactarArquivos = compactar, EmailsCC = "", Logotipo = ""
         };
 
+        // The same company as Cfg(), as 005's commands take it.
+        static SefazConfig Config() => new SefazConfig(Dir, null, false, "SP", Cnpj, null, Pfx, "1234", "", "");
+
         // A note as 004 GerarXml makes it, without key, signature or environment.
         static string Nota(int numero, bool comItens = true, int dias = 2)
         {
@@ -109,7 +112,7 @@ namespace NFeModelo55.Tests
             var vazio = new Sefaz().EnvioNFe(Cfg(), "");
             Assert.False(vazio.Sucesso);
             Assert.Equal("O Xml não pode ser vazio!", vazio.Notificacoes["Xml"]);
-            var config = new SefazConfig(Dir, null, false, "SP", Cnpj, null, Pfx, "1234", "", "");
+            var config = Config();
             var recusado = new SefazHandler().Handle(new Cmd.EnvioNFe(config, "")).Result;
             Assert.Equal(NFeModelo55Emissor.Sefaz.Entities.eStatusLote.Rejeitado, recusado.StatusLote);
             Assert.StartsWith("Xml: O Xml não pode ser vazio!", recusado.Motivo);
@@ -142,7 +145,7 @@ namespace NFeModelo55.Tests
         {
             Assert.Equal("", new Sefaz().ValidarLote(Cfg(), Nota(Interlocked.Increment(ref _numero))).Dados);
             // Dated in an earlier month: the key takes the month of the new dhEmi.
-            var validacao = new Cmd.ValidaLote(new SefazConfig(Dir, null, false, "SP", Cnpj, null, Pfx, "1234", "", ""), Nota(Interlocked.Increment(ref _numero), dias: 40));
+            var validacao = new Cmd.ValidaLote(Config(), Nota(Interlocked.Increment(ref _numero), dias: 40));
             Assert.Equal("", new SefazHandler().Handle(validacao).Result);
             var inf = new ParseDocumentoFiscal(validacao.Xml).NFes[0].InfNFe;
             Assert.Equal(inf.Emissao.ToString("yyMM"), inf.Chave.Substring(5, 4));
@@ -287,7 +290,7 @@ namespace NFeModelo55.Tests
             Assert.Equal(eTipoDocumentoFiscal.NotaAutorizada, baixada.TipoDocFiscal);
             Assert.Equal(lote.Notas[0].Chave, baixada.Protocolos[0].Chave);
 
-            var config = new SefazConfig(Dir, null, false, "SP", Cnpj, null, Pfx, "1234", "", "");
+            var config = Config();
             var cadastro = new SefazHandler().Handle(new Cmd.ConsultaCadastro(config, Cnpj, Cmd.eTipoDocumento.CNPJ, "SP")).Result;
             Assert.Contains("EMPRESA TESTE SEFAZ LTDA", cadastro);
             Assert.True(File.Exists(Path.Combine(Dir, "ConsultaCadastro", $"{Cnpj}.SP.xml")));

@@ -210,6 +210,7 @@ namespace NFeModelo55.Tests
             var c = Cfg();
             Autorizada(c, out var chave, out _);
             Assert.Contains("<cStat>135</cStat>", new NFeHandler().Handle(new EnviarManifestacaoNFe(Cfg(Dest), chave, 1, "Confirmo a operacao realizada")).Result);
+            Assert.Contains("<cStat>650</cStat>", new NFeHandler().Handle(new EnviarManifestacaoNFe(c, chave, 1, "Confirmo a operacao realizada")).Result);
             var nao = new NFeHandler().Handle(new EnviarManifestacaoNFe(Cfg(Dest), chave, 4, "A mercadoria nunca foi entregue")).Result;
             Assert.Contains("<cStat>135</cStat>", nao);
             Assert.Matches(@"^\d+$", Tag(nao, "idLote"));
