@@ -45,7 +45,7 @@ namespace NFeModelo55Emissor.SQLiteRepository
 
         public int ContarVersoes()
         {
-            return _tables.Length;
+            return _atualizacoes.Length;
         }
 
         public void AtualizarVersao(int versao)
@@ -54,7 +54,7 @@ namespace NFeModelo55Emissor.SQLiteRepository
             try
             {
                 // Executa a atualização do banco de dados
-                Connection.Execute(_tables[versao - 1]);
+                Connection.Execute(_atualizacoes[versao - 1]);
 
                 // Atualiza a versão do banco de dados
                 Connection.Execute("UPDATE Versao SET numero = @numero", new { numero = versao });
@@ -73,7 +73,7 @@ namespace NFeModelo55Emissor.SQLiteRepository
         /// <summary>
         /// Declaração das atualizações do banco de dados SQLite
         /// </summary>
-        private static string[] _tables =
+        private static string[] _atualizacoes =
         {
             "",
             // Atualização do banco de dados para a versão 2
