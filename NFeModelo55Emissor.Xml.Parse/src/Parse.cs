@@ -71,12 +71,12 @@ namespace NFeModelo55Emissor.Xml.Parse
         /// Missing parents or nodes, empty text and failed conversions all return the default.
         /// Conversion uses the current culture, so numbers and dates depend on the thread culture.
         /// </summary>
-        protected T getInnerValue<T>(XmlNode parent, string path, T defaulValue)
+        protected T getInnerValue<T>(XmlNode parent, string path, T defaultValue)
         {
             var node = parent?.SelectSingleNode(path, NamespaceManager);
             if (node == null || string.IsNullOrEmpty(node.InnerText))
             {
-                return defaulValue;
+                return defaultValue;
             }
             try
             {
@@ -84,7 +84,7 @@ namespace NFeModelo55Emissor.Xml.Parse
             }
             catch
             {
-                return defaulValue;
+                return defaultValue;
             }
         }
 
