@@ -27,10 +27,10 @@ namespace NFeModelo55Emissor.Xml.Parse
             }
             // Each path yields at most its first match. Retorno is filled only when exactly one
             // path matches, so zero or two matches leave it null.
-            var retNode = getAll(new[] { "/nfe:retEnvEvento/nfe:retEvento/nfe:infEvento", "/nfe:procEventoNFe/nfe:retEvento/nfe:infEvento" });
-            if (retNode != null && retNode.Length == 1)
+            var retNodes = getAll(new[] { "/nfe:retEnvEvento/nfe:retEvento/nfe:infEvento", "/nfe:procEventoNFe/nfe:retEvento/nfe:infEvento" });
+            if (retNodes != null && retNodes.Length == 1)
             {
-                Retorno = parseInfEvento(retNode[0]);
+                Retorno = parseInfEvento(retNodes[0]);
             }
         }
 

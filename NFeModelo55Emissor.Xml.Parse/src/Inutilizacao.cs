@@ -22,19 +22,19 @@ namespace NFeModelo55Emissor.Xml.Parse
 
         protected override void parse()
         {
-            var n = Document.SelectSingleNode("/nfe:retInutNFe/nfe:infInut", NamespaceManager);
-            if (n != null)
+            var infInut = Document.SelectSingleNode("/nfe:retInutNFe/nfe:infInut", NamespaceManager);
+            if (infInut != null)
             {
-                Cnpj = getInnerText(n, "./nfe:CNPJ");
-                Protocolo = getInnerText(n, "./nfe:nProt");
-                Status = getInnerText(n, "./nfe:cStat");
-                Motivo = getInnerText(n, "./nfe:xMotivo");
-                Serie = getInnerText(n, "./nfe:serie");
+                Cnpj = getInnerText(infInut, "./nfe:CNPJ");
+                Protocolo = getInnerText(infInut, "./nfe:nProt");
+                Status = getInnerText(infInut, "./nfe:cStat");
+                Motivo = getInnerText(infInut, "./nfe:xMotivo");
+                Serie = getInnerText(infInut, "./nfe:serie");
                 // Unparsable or missing range bounds become 0, so Inicio = Fim = 0 means nothing
                 // was read, not the number zero.
-                Inicio = getInnerValue(n, "./nfe:nNFIni", 0);
-                Fim = getInnerValue(n, "./nfe:nNFFin", 0);
-                Data = getInnerValue(n, "./nfe:dhRecbto", DateTime.MinValue);
+                Inicio = getInnerValue(infInut, "./nfe:nNFIni", 0);
+                Fim = getInnerValue(infInut, "./nfe:nNFFin", 0);
+                Data = getInnerValue(infInut, "./nfe:dhRecbto", DateTime.MinValue);
             }
         }
     }

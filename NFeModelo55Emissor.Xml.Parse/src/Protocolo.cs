@@ -12,17 +12,17 @@ namespace NFeModelo55Emissor.Xml.Parse
 
         protected override void parse()
         {
-            var n = Document.SelectSingleNode("/nfe:protNFe/nfe:infProt", NamespaceManager);
-            if(n != null)
+            var infProt = Document.SelectSingleNode("/nfe:protNFe/nfe:infProt", NamespaceManager);
+            if(infProt != null)
             {
                 // The "NFe" prefix makes the key comparable to the infNFe Id. A missing chNFe
                 // still yields "NFe".
-                Chave = string.Format("NFe{0}", getInnerText(n, "./nfe:chNFe"));
-                Data = getInnerValue(n, "./nfe:dhRecbto", DateTime.MinValue);
-                Numero = getInnerText(n, "./nfe:nProt");
-                Digest = getInnerText(n, "./nfe:digVal");
-                Status = getInnerText(n, "./nfe:cStat");
-                Motivo = getInnerText(n, "./nfe:xMotivo");
+                Chave = string.Format("NFe{0}", getInnerText(infProt, "./nfe:chNFe"));
+                Data = getInnerValue(infProt, "./nfe:dhRecbto", DateTime.MinValue);
+                Numero = getInnerText(infProt, "./nfe:nProt");
+                Digest = getInnerText(infProt, "./nfe:digVal");
+                Status = getInnerText(infProt, "./nfe:cStat");
+                Motivo = getInnerText(infProt, "./nfe:xMotivo");
             }
         }
 
