@@ -9,11 +9,11 @@ namespace NFeModelo55Emissor.Shared.Entities
 
         public LongEntity()
         {
-            var inicio = DateTime.Now - new DateTime(2018, 05, 01);
+            var decorrido = DateTime.Now - new DateTime(2018, 05, 01);
             // Id counts tenths of a second since the fixed start; e.g. 2.5 s elapsed gives 25.
             // Entities built within the same tenth take the next free Id, so no two share one.
             lock (_trava)
-                Id = _ultimo = Math.Max((long)(inicio.TotalMilliseconds / 100), _ultimo + 1);
+                Id = _ultimo = Math.Max((long)(decorrido.TotalMilliseconds / 100), _ultimo + 1);
         }
 
         public long Id { get; private set; }
