@@ -45,7 +45,7 @@ namespace NFeModelo55Emissor.Tecnospeed.Commands
 
                 // The event time is local time without an offset; the offset is passed separately
                 // through the "zzz" format, for example "-03:00".
-                return SpdNFe.Instance().NFe.EnviarManifestacaoDestinatario((int)Tipo, _arquivo.Chave, Configuracao.Emitente.CNPJ,
+                return SpdNFe.Instance().NFe.EnviarManifestacaoDestinatario(Tipo, _arquivo.Chave, Configuracao.Emitente.CNPJ,
                     Justificativa, DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"), (int)(lote.Id % int.MaxValue), DateTime.Today.ToString("zzz"), "91");
             }
             return "";
