@@ -20,8 +20,8 @@ namespace NFeModelo55Emissor.Tecnospeed.Commands
             {
                 // The first two digits of the 44-digit key are the issuing state's code. They are
                 // passed as the UF argument of the query.
-                var fu = _arquivo.Chave.Substring(0, 2);
-                return SpdNFe.Instance().NFe.ConsultarDistribuicaoDFeChave(fu, Configuracao.Emitente.CNPJ, _arquivo.Chave);
+                var cuf = _arquivo.Chave.Substring(0, 2);
+                return SpdNFe.Instance().NFe.ConsultarDistribuicaoDFeChave(cuf, Configuracao.Emitente.CNPJ, _arquivo.Chave);
             }
             return "";
         }

@@ -23,10 +23,10 @@ namespace NFeModelo55Emissor.Tecnospeed.Commands
             {
                 // The numeric code comes from the current time to the hundredth of a second, so
                 // two calls rarely give the same key; at 14:03:27.45 it is "14032745".
-                string codSerie = DateTime.Now.ToString("HHmmssff");
+                string codigoNumerico = DateTime.Now.ToString("HHmmssff");
 
                 string chave = SpdNFe.Instance().NFe.CalculaChaveNFe(_info.Emissao.ToString("yyyy-MM-dd"), _info.CUF, _info.CNPJ, _info.Modelo,
-                    _info.Serie, _info.Numero, codSerie, _info.TipoEmissao);
+                    _info.Serie, _info.Numero, codigoNumerico, _info.TipoEmissao);
 
                 // The "NFe" prefix is added to the key the component returns.
                 return $"NFe{chave}";

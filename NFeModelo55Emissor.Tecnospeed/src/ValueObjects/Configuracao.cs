@@ -81,9 +81,9 @@ namespace NFeModelo55Emissor.Tecnospeed.ValueObjects
                     }
                     else
                     {
-                        var ap = (CertificadoPorArquivo)Certificado;
-                        nfe.CaminhoCertificado = ap.Arquivo;
-                        nfe.SenhaCertificado = ap.Senha;
+                        var arq = (CertificadoPorArquivo)Certificado;
+                        nfe.CaminhoCertificado = arq.Arquivo;
+                        nfe.SenhaCertificado = arq.Senha;
                     }
                 }
                 // The active settings are logged on every construction, including when nothing was
