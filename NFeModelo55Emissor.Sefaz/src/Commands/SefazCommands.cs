@@ -25,11 +25,11 @@ namespace NFeModelo55Emissor.Sefaz.Commands
             {
                 // The downloaded response is saved before any unzip. The handler later overwrites
                 // the same file name with the unzipped content.
-                string unziped = _tecnohandler.Handle(new BaixarNFe(Configuracao, Chave)).Result;
+                string retorno = _tecnohandler.Handle(new BaixarNFe(Configuracao, Chave)).Result;
 
-                SalvarXml($"NFe{Chave}.Download.xml", unziped);
+                SalvarXml($"NFe{Chave}.Download.xml", retorno);
 
-                return unziped;
+                return retorno;
             }
 
             // An invalid command returns an empty string and makes no call or file.
@@ -142,11 +142,11 @@ namespace NFeModelo55Emissor.Sefaz.Commands
         {
             if (Valid)
             {
-                string retono = _tecnohandler.Handle(new ConsultarCadastro(Configuracao, Documento, Tipo.ToString(), UF)).Result;
+                string retorno = _tecnohandler.Handle(new ConsultarCadastro(Configuracao, Documento, Tipo.ToString(), UF)).Result;
 
-                SalvarXml($"{Documento}.{UF}.xml", retono);
+                SalvarXml($"{Documento}.{UF}.xml", retorno);
 
-                return retono;
+                return retorno;
             }
 
             return "";
@@ -314,13 +314,13 @@ namespace NFeModelo55Emissor.Sefaz.Commands
         {
             if (!string.IsNullOrEmpty(_anexo))
             {
-                NFeModelo55Emissor.Tecnospeed.Handlers.NFeHandler taskHandler = new Tecnospeed.Handlers.NFeHandler();
-                _nfe = taskHandler.Handle(new CarregarNFe(Configuracao, _chave)).Result;
+                NFeModelo55Emissor.Tecnospeed.Handlers.NFeHandler nfeHandler = new Tecnospeed.Handlers.NFeHandler();
+                _nfe = nfeHandler.Handle(new CarregarNFe(Configuracao, _chave)).Result;
 
-                GeraPdfNFe nFe = new GeraPdfNFe(SefazConfig, _nfe.Xml);
+                GeraPdfNFe gerarPdf = new GeraPdfNFe(SefazConfig, _nfe.Xml);
                 // A Danfe already kept in the output folder is reused and stays there.
                 _pdftemporario = !System.IO.File.Exists(System.IO.Path.Combine(SefazConfig.DiretorioSaida, "Danfe", $"NFe{_nfe.Chave}.pdf"));
-                _arquivopdf = nFe.Executar();
+                _arquivopdf = gerarPdf.Executar();
 
                 // All three files must exist, or the command becomes invalid and Executar returns
                 // false.

@@ -148,10 +148,10 @@ namespace NFeModelo55Emissor.Sefaz.Handlers
 
                 try
                 {
-                    string unziped = unzip.Executar();
+                    string unzipped = unzip.Executar();
                     // The unzipped XML overwrites the raw download file under the same name and
                     // becomes the result. If unzipping fails, the raw response is returned.
-                    return new CommandResult<string>(command.Salvar(unziped));
+                    return new CommandResult<string>(command.Salvar(unzipped));
                 }
                 catch (Exception e)
                 {
