@@ -33,7 +33,7 @@ namespace NFeModelo55Emissor.Wcf
                 config.Producao);
         }
 
-        private static LoteDataContract getEnvioEntity(EnvioEntity entity)
+        private static LoteDataContract getLoteDataContract(EnvioEntity entity)
         {
             List<NotaDataContract> notas = new List<NotaDataContract>();
             foreach (var notaInfo in entity.Notas)
@@ -126,7 +126,7 @@ namespace NFeModelo55Emissor.Wcf
             {
                 try
                 {
-                    return retornarSucesso(getEnvioEntity(_handler.Handle(cmd).Result));
+                    return retornarSucesso(getLoteDataContract(_handler.Handle(cmd).Result));
                 }
                 catch (Exception e)
                 {
@@ -199,7 +199,7 @@ namespace NFeModelo55Emissor.Wcf
                     {
                         return retornarNotificacoes<LoteDataContract>(_handler);
                     }
-                    return retornarSucesso(getEnvioEntity(entity));
+                    return retornarSucesso(getLoteDataContract(entity));
                 }
                 return retornarNotificacoes<LoteDataContract>(cmd);
             }
