@@ -31,12 +31,12 @@ namespace NFeModelo55Emissor.Zalvivo
         /// <param name="versao">Versão do layout da NFe segudo o portal nacional do SPED</param>
         /// <param name="ambiente">Código do Ambiente (1-Produção/2-Homologação)</param>
         public ImportacaoNFe(string diretorio, int serie, string cnpj, string ie, string nome, string logradouro, string numero, string complemento, string bairro, string cep, string telefone, int municipio, string cidade, decimal aliquotaFCP,
-            string uF, string versao = "4.00", int ambiente = 2)
+            string uf, string versao = "4.00", int ambiente = 2)
         {
             Diretorio = diretorio;
             Serie = serie;
             Cnpj = cnpj;
-            IR = ie;
+            IE = ie;
             Nome = nome;
             Logradouro = logradouro;
             Numero = numero;
@@ -47,7 +47,7 @@ namespace NFeModelo55Emissor.Zalvivo
             Municipio = municipio;
             Cidade = cidade;
             AliquotaFCP = aliquotaFCP;
-            UF = uF;
+            UF = uf;
             Ambiente = ambiente;
             Versao = versao;
         }
@@ -60,7 +60,7 @@ namespace NFeModelo55Emissor.Zalvivo
             var emitente = new Emitente
             {
                 CNPJ = Cnpj,
-                IE = IR,
+                IE = IE,
                 CRT = 3,
                 Fantasia = Nome,
                 Nome = Nome,
@@ -96,7 +96,7 @@ namespace NFeModelo55Emissor.Zalvivo
         /// <summary>
         /// Inscrição estadual do emitente
         /// </summary>
-        public string IR { get; private set; }
+        public string IE { get; private set; }
         /// <summary>
         /// Nome/Razão social do emitente
         /// </summary>
