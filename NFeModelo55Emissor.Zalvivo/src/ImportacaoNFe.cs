@@ -57,7 +57,7 @@ namespace NFeModelo55Emissor.Zalvivo
         /// </summary>
         private Emitente gerarEmitente()
         {
-            var emitente = new Emitente
+            return new Emitente
             {
                 CNPJ = Cnpj,
                 IE = IE,
@@ -77,8 +77,6 @@ namespace NFeModelo55Emissor.Zalvivo
                     Telefone = Telefone
                 }
             };
-
-            return emitente;
         }
 
         /// <summary>
@@ -280,14 +278,13 @@ namespace NFeModelo55Emissor.Zalvivo
              * 49 - Outras Operações de Saída;
              * 99 - Outras operações.
              */
-            var cofins = new Imposto
+            return new Imposto
             {
                 CST = int.Parse(prod.CODCOFINS),
                 Aliquota = prod.ALCOFINS,
                 Base = prod.VBCCOFINS,
                 Valor = prod.VRCOFINS
             };
-            return cofins;
         }
 
         private static Imposto gerarPIS(ARQ_PRO prod)
@@ -304,26 +301,24 @@ namespace NFeModelo55Emissor.Zalvivo
              * 49 - Outras Operações de Saída;
              * 99 - Outras operações.
              */
-            var pis = new Imposto
+            return new Imposto
             {
                 CST = int.Parse(prod.CODPIS),
                 Aliquota = prod.ALPIS,
                 Base = prod.VBC_PIS,
                 Valor = prod.VRPIS
             };
-            return pis;
         }
 
         private static Imposto gerarIPI(ARQ_PRO prod)
         {
-            var ipi = new Imposto
+            return new Imposto
             {
                 CST = int.Parse(prod.CSTIPI),
                 Aliquota = prod.IPI,
                 Base = prod.VBC_IPI,
                 Valor = prod.VIPI
             };
-            return ipi;
         }
 
         /// <summary>
@@ -368,7 +363,7 @@ namespace NFeModelo55Emissor.Zalvivo
              * 7 - Estrangeira - Adquirida no mercado interno, sem similar nacional, constante lista CAMEX e gás natural;
              * 8 - Nacional, mercadoria ou bem com Conteúdo de Importação superior a 70% (setenta por cento).
             */
-            var icms = new ICMS
+            return new ICMS
             {
                 CST = int.Parse(prod.ST),
                 Origem = (int)prod.ORIGEM,
@@ -380,12 +375,11 @@ namespace NFeModelo55Emissor.Zalvivo
                 PercentualFCP = AliquotaFCP,
                 ValorFCP = prod.VBC_ICM * AliquotaFCP / 100
             };
-            return icms;
         }
 
         private static Produto gerarProduto(ARQ_PRO prod)
         {
-            var produto = new Produto
+            return new Produto
             {
                 CFOP = prod.CFOP,
                 Codigo = prod.PRODUTO.ToString(),
@@ -402,8 +396,6 @@ namespace NFeModelo55Emissor.Zalvivo
                 EAN = "SEM GTIN",
                 EANTributario = "SEM GTIN"
             };
-
-            return produto;
         }
 
         private static Transporte gerarTransporte(ARQ_TOT tot)
@@ -417,7 +409,7 @@ namespace NFeModelo55Emissor.Zalvivo
             * 9 - Sem Ocorrência de Transporte.
             */
 
-            var transp = new Transporte
+            return new Transporte
             {
                 Modalidade = int.Parse(tot.MFRETE),
                 Transportador = new Transportador
@@ -426,8 +418,6 @@ namespace NFeModelo55Emissor.Zalvivo
                 },
                 Volumes = new List<Volume> { new Volume {Quantidade = (int)tot.QTDVOL } }
             };
-
-            return transp;
         }
 
         private static Cobranca gerarCobranca(ARQ_TOT tot)
@@ -463,7 +453,7 @@ namespace NFeModelo55Emissor.Zalvivo
 
         private static Total gerarTotais(ARQ_TOT tot)
         {
-            var total = new Total
+            return new Total
             {
                 ICMS = new ICMSTotal
                 {
@@ -478,13 +468,11 @@ namespace NFeModelo55Emissor.Zalvivo
                     TotalProdutosServicos = tot.VRTPRO
                 }
             };
-
-            return total;
         }
 
         private static Destinatario gerarDestinatario(ARQ_CLI dest)
         {
-            var destinatario = new Destinatario
+            return new Destinatario
             {
                 CNPJ = dest.CNPJ,
                 IE = dest.IE,
@@ -503,13 +491,11 @@ namespace NFeModelo55Emissor.Zalvivo
                     UF = dest.UF
                 }
             };
-
-            return destinatario;
         }
 
         private Identificacao gerarIdentificacao(ARQ_CLI dest)
         {
-            var ident = new Identificacao
+            return new Identificacao
             {
                 Ambiente = Ambiente,
                 ChaveReferencia = dest.CHAVEREF,
@@ -528,8 +514,6 @@ namespace NFeModelo55Emissor.Zalvivo
                 UF = UF,
                 Versao = Versao
             };
-
-            return ident;
         }
 
         /// <summary>
@@ -538,8 +522,7 @@ namespace NFeModelo55Emissor.Zalvivo
         /// </summary>
         private IEnumerable<T> lerArquivos<T>(DbfRepositories<T> arquivo)
         {
-            var lista = arquivo.GetAll();
-            return lista;
+            return arquivo.GetAll();
         }
     }
 }
