@@ -169,7 +169,7 @@ namespace NFeModelo55Emissor.Zalvivo
             // An empty ARQ_CLI stops the import before any note is built. Empty ARQ_PRO or ARQ_TOT
             // files surface per note in the checks below.
             if (arqCli.Count() == 0)
-                throw new ArgumentException($"Arquivo 'ARQ_CLI' não possui nenhum registro!");
+                throw new ArgumentException("Arquivo 'ARQ_CLI' não possui nenhum registro!");
 
             // Each ARQ_CLI record is one note. Its NF number is the key that joins it to ARQ_TOT
             // and ARQ_PRO.
@@ -428,7 +428,7 @@ namespace NFeModelo55Emissor.Zalvivo
             // slot skips its value, so the number of duplicates runs from 0 to 6.
             Action<DateTime, decimal> addCob = delegate (DateTime data, decimal valor)
             {
-                if (data > System.DateTime.MinValue)
+                if (data > DateTime.MinValue)
                 {
                     var dup = new Duplicata
                     {
@@ -508,7 +508,7 @@ namespace NFeModelo55Emissor.Zalvivo
                 NaturezaOperacao = dest.NATOP,
                 Numero = dest.NF,
                 Processo = dest.PROCEMI,
-                Saida = System.DateTime.Now,
+                Saida = DateTime.Now,
                 Serie = Serie,
                 Tipo = dest.TPNF,
                 UF = UF,
