@@ -210,9 +210,9 @@ namespace NFeModelo55Emissor.Wpf
 
         private void Window_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            ucEnvioNotasFiscais.SetWindowHeigth(e.NewSize.Height);
-            ucEnvioCCe.SetWindowHeigth(e.NewSize.Height);
-            ucInutilizacao.SetWindowHeigth(e.NewSize.Height);
+            ucEnvioNotasFiscais.SetWindowHeight(e.NewSize.Height);
+            ucEnvioCCe.SetWindowHeight(e.NewSize.Height);
+            ucInutilizacao.SetWindowHeight(e.NewSize.Height);
         }
 
         private void Window_Closing(object sender, CancelEventArgs e)

@@ -37,7 +37,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
         private static string _url = ConfigurationManager.AppSettings["UrlGerenciadorNotas"];
         private static WebApiHandler handler = new WebApiHandler();
 
-        public void SetWindowHeigth(double height)
+        public void SetWindowHeight(double height)
         {
             // Leaves 120 units for the toolbar row, so a 600-high window gives a 480-high list.
             this.lstCCe.Height = height - 120;

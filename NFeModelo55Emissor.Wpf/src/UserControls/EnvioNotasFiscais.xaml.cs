@@ -34,7 +34,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
         }
 
 
-        public void SetWindowHeigth(double height)
+        public void SetWindowHeight(double height)
         {
             // Leaves 120 units of the window height for the toolbar row and margins above the
             // list.

@@ -32,7 +32,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
         }
 
 
-        public void SetWindowHeigth(double height)
+        public void SetWindowHeight(double height)
         {
             lstInutilizacoes.Height = height - 125;
         }
