@@ -368,7 +368,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
         {
             // The button is disabled for the duration of the test; every exit path below
             // re-enables it.
-            this.toogleButton(sender as Button);
+            this.toogleButton(sender);
 
             try
             {
@@ -381,7 +381,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
                     if (MessageBox.Show("Antes de testar a configuração de e-mail os dados serão salvos! Deseja continuar?", "Atenção", MessageBoxButton.YesNo,
                         MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.No)
                     {
-                        this.toogleButton(sender as Button);
+                        this.toogleButton(sender);
                         return;
                     }
 
@@ -406,7 +406,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
                     MessageBoxButton.OK, MessageBoxImage.Hand);
             }
 
-            this.toogleButton(sender as Button);
+            this.toogleButton(sender);
         }
 
         private void btnEmailReset_Click(object sender, RoutedEventArgs e)
