@@ -18,7 +18,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
             InitializeComponent();
         }
 
-        private void toogleButton(object sender)
+        private void toggleButton(object sender)
         {
             var btn = sender as Button;
             if (btn != null)
@@ -84,7 +84,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
 
         private void btEmail_Click(object sender, RoutedEventArgs e)
         {
-            toogleButton(sender);
+            toggleButton(sender);
             var cce = this.DataContext as CCeInfo;
             if (cce != null)
             {
@@ -109,14 +109,14 @@ namespace NFeModelo55Emissor.Wpf.UserControls
                     MessageBox.Show("Falha ao enviar o e-mail! Por favor, verifique suas configurações de envio de e-mail.");
                 }
             }
-            toogleButton(sender);
+            toggleButton(sender);
         }
 
         private void btDanfe_Click(object sender, RoutedEventArgs e)
         {
             // Disables the button and shows a wait cursor during the synchronous call. The toggle
             // after the call turns it back on, so the two calls must stay paired.
-            toogleButton(sender);
+            toggleButton(sender);
             var cce = this.DataContext as CCeInfo;
             if (cce != null)
             {
@@ -132,7 +132,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
                     MessageBox.Show("Ocorreu um erro ao gerar o PDF! Tente novamente.", "Exceção", MessageBoxButton.OK, MessageBoxImage.Hand);
                 }
             }
-            toogleButton(sender);
+            toggleButton(sender);
         }
     }
 }

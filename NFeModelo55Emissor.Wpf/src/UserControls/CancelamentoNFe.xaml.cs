@@ -110,7 +110,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
             }
         }
 
-        private void toogleButton(object sender)
+        private void toggleButton(object sender)
         {
             Button btn = sender as Button;
 
@@ -310,7 +310,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
             {
                 // Called in pairs: the first call disables the button and shows the wait cursor,
                 // the matching call at the end restores both.
-                toogleButton(sender);
+                toggleButton(sender);
 
                 // The justification must have at least 15 characters after trimming; the field
                 // itself caps input at 255.
@@ -358,7 +358,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
                     }
                 }
 
-                toogleButton(sender);
+                toggleButton(sender);
             }
         }
 
@@ -369,7 +369,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
 
         private void btnBuscar_Click(object sender, RoutedEventArgs e)
         {
-            toogleButton(sender);
+            toggleButton(sender);
 
             // Only result fields are cleared; the search inputs are kept so they can be read by
             // the search below.
@@ -386,7 +386,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
                 buscarNFeServico();
             }
 
-            toogleButton(sender);
+            toggleButton(sender);
         }
 
         private struct Pedido

@@ -74,7 +74,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
         /// This toggles the button, so it has to be called in pairs. The first call disables the
         /// button and shows the wait cursor; the second restores both.
         /// </summary>
-        private void toogleButton(object sender)
+        private void toggleButton(object sender)
         {
             Button btn = sender as Button;
             if (btn != null)
@@ -368,7 +368,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
         {
             // The button is disabled for the duration of the test; every exit path below
             // re-enables it.
-            this.toogleButton(sender);
+            this.toggleButton(sender);
 
             try
             {
@@ -381,7 +381,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
                     if (MessageBox.Show("Antes de testar a configuração de e-mail os dados serão salvos! Deseja continuar?", "Atenção", MessageBoxButton.YesNo,
                         MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.No)
                     {
-                        this.toogleButton(sender);
+                        this.toggleButton(sender);
                         return;
                     }
 
@@ -406,7 +406,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
                     MessageBoxButton.OK, MessageBoxImage.Hand);
             }
 
-            this.toogleButton(sender);
+            this.toggleButton(sender);
         }
 
         private void btnEmailReset_Click(object sender, RoutedEventArgs e)

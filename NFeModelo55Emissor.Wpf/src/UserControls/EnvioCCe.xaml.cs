@@ -69,7 +69,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
         /// Flips the button's state rather than setting it, so each handler must call it once
         /// before its work and once after.
         /// </summary>
-        private void toogleButton(object sender)
+        private void toggleButton(object sender)
         {
             var btn = sender as Button;
             if (btn != null)
@@ -81,7 +81,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
 
         private void btnBaixar_Click(object sender, RoutedEventArgs e)
         {
-            this.toogleButton(sender);
+            this.toggleButton(sender);
             this.items.Clear();
             try
             {
@@ -113,7 +113,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
                 Utils.Log(ex);
                 MessageBox.Show("Ocorreu uma exceção ao listar as cartas de correção! Tente novamente ou entre em contato com nosso suporte.", "Exceção", MessageBoxButton.OK, MessageBoxImage.Hand);
             }
-            this.toogleButton(sender);
+            this.toggleButton(sender);
         }
 
         private void btnMarcar_Click(object sender, RoutedEventArgs e)
@@ -125,7 +125,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
 
         private void btnEnviar_Click(object sender, RoutedEventArgs e)
         {
-            this.toogleButton(sender);
+            this.toggleButton(sender);
             try
             {
                 var configdc = Utils.GetConfiguracaoDataContract(this.cbCnpj.Text);
@@ -192,7 +192,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
                 MessageBox.Show(ex.Message, "Exceção", MessageBoxButton.OK, MessageBoxImage.Hand);
             }
             bindItems();
-            this.toogleButton(sender);
+            this.toggleButton(sender);
         }
 
         private void lstCCe_SelectionChanged(object sender, SelectionChangedEventArgs e)

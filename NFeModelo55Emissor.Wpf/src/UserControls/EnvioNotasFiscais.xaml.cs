@@ -96,7 +96,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
         /// Called once at the start and once at the end of each handler. The calls must stay
         /// paired, or the button is left disabled with the wait cursor.
         /// </summary>
-        private void toogleButton(object sender)
+        private void toggleButton(object sender)
         {
             Button btn = sender as Button;
             if (btn != null)
@@ -108,7 +108,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
 
         private void btnBaixar_Click(object sender, RoutedEventArgs e)
         {
-            toogleButton(sender);
+            toggleButton(sender);
 
             items.Clear();
             try
@@ -135,12 +135,12 @@ namespace NFeModelo55Emissor.Wpf.UserControls
                 MessageBox.Show(aex.Message, "Exceção", MessageBoxButton.OK, MessageBoxImage.Error);
             }
 
-            toogleButton(sender);
+            toggleButton(sender);
         }
 
         private void btnEnviar_Click(object sender, RoutedEventArgs e)
         {
-            toogleButton(sender);
+            toggleButton(sender);
 
             try
             {
@@ -207,7 +207,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
                 Utils.Log(ex);
             }
 
-            toogleButton(sender);
+            toggleButton(sender);
         }
 
         private void btnMarcar_Click(object sender, RoutedEventArgs e)
@@ -222,7 +222,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
 
         private void btnValidar_Click(object sender, RoutedEventArgs e)
         {
-            toogleButton(sender);
+            toggleButton(sender);
 
             try
             {
@@ -250,7 +250,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
                 Utils.Log(ex);
             }
 
-            toogleButton(sender);
+            toggleButton(sender);
         }
 
         private void lstNotasFiscais_SelectionChanged(object sender, SelectionChangedEventArgs e)

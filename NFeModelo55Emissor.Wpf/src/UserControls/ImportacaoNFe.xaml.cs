@@ -52,7 +52,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
 		{
 			// Each handler disables its button on entry and re-enables it on exit; every early
 			// return must toggle again, or the button stays disabled with a wait cursor.
-			toogleButton (sender);
+			toggleButton (sender);
 
 			var arquivo = procurarArquivo(tbArquivo, "*.xml", "Arquivo NF-e|*.xml|Arquivo NF-e Compactado|*.xml.7z");
 
@@ -76,12 +76,12 @@ namespace NFeModelo55Emissor.Wpf.UserControls
 				else { abrirXml(tbArquivo.Text); }
 			}
 
-			toogleButton (sender);
+			toggleButton (sender);
 		}
 
 		private void btnCancelar_Click (object sender, RoutedEventArgs e)
 		{
-			toogleButton (sender);
+			toggleButton (sender);
 
 			try
 			{
@@ -90,7 +90,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
 				if(tbJustificativa.Text.Trim().Length < 15)
 				{
 					msgErro("O campo justificativa deve conter ao menos 15 caracteres");
-					toogleButton (sender);
+					toggleButton (sender);
 					return;
 				}
 
@@ -117,12 +117,12 @@ namespace NFeModelo55Emissor.Wpf.UserControls
 				msgErro(ex.Message);
 			}
 
-			toogleButton (sender);
+			toggleButton (sender);
 		}
 
 		private void btnIntegrar_Click (object sender, RoutedEventArgs e)
 		{
-			toogleButton (sender);
+			toggleButton (sender);
 
 			try
 			{
@@ -143,12 +143,12 @@ namespace NFeModelo55Emissor.Wpf.UserControls
 				msgErro(ex.Message);
 			}
 
-			toogleButton (sender);
+			toggleButton (sender);
 		}
 
 		private async void btnEnviar_Click (object sender, RoutedEventArgs e)
 		{
-			toogleButton (sender);
+			toggleButton (sender);
 
 			// Hidden keeps the message box's space in the layout, while formClear and the msg
 			// methods make it Visible again.
@@ -168,12 +168,12 @@ namespace NFeModelo55Emissor.Wpf.UserControls
 				msgErro(ex.Message);
 			}
 
-			toogleButton (sender);
+			toggleButton (sender);
 		}
 
 		private void btnEmail_Click (object sender, RoutedEventArgs e)
 		{
-			toogleButton (sender);
+			toggleButton (sender);
 
 			try
 			{
@@ -205,7 +205,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
 				msgErro(ex.Message);
 			}
 
-			toogleButton (sender);
+			toggleButton (sender);
 		}
 
 		private void btnBuscar_Click (object sender, RoutedEventArgs e)
@@ -215,7 +215,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
 
 		private void btnImprimir_Click (object sender, RoutedEventArgs e)
 		{
-			toogleButton (sender);
+			toggleButton (sender);
 
 			try
 			{
@@ -236,7 +236,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
 				msgErro(ex.Message);
 			}
 
-			toogleButton (sender);
+			toggleButton (sender);
 		}
 
 		#endregion
@@ -282,7 +282,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
 			Cursor = Cursors.Arrow;
 		}
 
-		private void toogleButton (Object sender)
+		private void toggleButton (Object sender)
 		{
 			// Callers may pass a sender that is not a Button; then nothing changes.
 			var btnPressed = sender as Button;

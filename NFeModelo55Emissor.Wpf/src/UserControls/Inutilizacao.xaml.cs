@@ -44,7 +44,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
         /// </summary>
         static Regex _rxcnpj = new Regex(@"(\d{2})(\d{3})(\d{3})(\d{4})(\d{2})");
 
-        private void toogleButton(object sender)
+        private void toggleButton(object sender)
         {
             Button btn = sender as Button;
             if (btn != null)
@@ -106,7 +106,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
 
         private void btnCancelar_Click(object sender, RoutedEventArgs e)
         {
-            toogleButton(sender);
+            toggleButton(sender);
 
             try
             {
@@ -148,7 +148,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
                 msgErro("Ocorreu uma exceção ao inutilizar os números! Não foi possível acessar o serviço de inutilização.");
             }
 
-            toogleButton(sender);
+            toggleButton(sender);
         }
 
         private void cbCnpj_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -41,7 +41,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
             }
         }
 
-        private void toogleButton(object sender)
+        private void toggleButton(object sender)
         {
             var btn = sender as Button;
             if (btn != null)
@@ -199,7 +199,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
 
         private void tbImportar_Click(object sender, RoutedEventArgs e)
         {
-            this.toogleButton(sender);
+            this.toggleButton(sender);
 
             try
             {
@@ -234,12 +234,12 @@ namespace NFeModelo55Emissor.Wpf.UserControls
                 Utils.Log(ex);
                 MessageBox.Show(ex.Message, "Exceção", MessageBoxButton.OK, MessageBoxImage.Hand);
             }
-            this.toogleButton(sender);
+            this.toggleButton(sender);
         }
 
         private void lstNotas_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            this.toogleButton(sender);
+            this.toggleButton(sender);
             this.lstItens.ItemsSource = null;
             if (e.AddedItems.Count > 0)
             {
@@ -264,12 +264,12 @@ namespace NFeModelo55Emissor.Wpf.UserControls
                 });
                 this.lstItens.ItemsSource = this._itens;
             }
-            this.toogleButton(sender);
+            this.toggleButton(sender);
         }
 
         private void btEnviar_Click(object sender, RoutedEventArgs e)
         {
-            this.toogleButton(sender);
+            this.toggleButton(sender);
             // The button sits inside a row template, so its DataContext is that row's Nota.
             var lbNota = ((Button)e.Source).DataContext as Nota;
             var nfe = this._importacao.Notas.Where(i => i.Destinatario.CNPJ == lbNota.CliCnpj && i.Identificacao.Numero == lbNota.Numero &&
@@ -297,7 +297,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
                 Utils.Log(ex);
             }
             this.bindNotas();
-            this.toogleButton(sender);
+            this.toggleButton(sender);
         }
 
         /// <summary>
