@@ -125,25 +125,25 @@ namespace NFeModelo55Emissor.Wpf
                 if (!homolog)
                 {
                     var repository = new SQLiteRepository.Repositories.SqLiteConfiguracaoRepository();
-                    foreach (var x in repository.GetAll())
+                    foreach (var configuracao in repository.GetAll())
                     {
-                        if (!x.Producao)
+                        if (!configuracao.Producao)
                         {
                             // The default button is No, so if the prompt is dismissed the company
                             // stays in homologation.
-                            if (MessageBox.Show($"O Cnpj {x.Cnpj} está configurado para emitir nota em HOMOLOGAÇÃO! Deseja alterar para PRODUÇÃO?", "Atenção", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
+                            if (MessageBox.Show($"O Cnpj {configuracao.Cnpj} está configurado para emitir nota em HOMOLOGAÇÃO! Deseja alterar para PRODUÇÃO?", "Atenção", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
                             {
-                                x.Producao = true;
-                                repository.Set(x);
+                                configuracao.Producao = true;
+                                repository.Set(configuracao);
                             }
                         }
 
                         // The stored CNPJ is updated only when formatting actually changes it,
                         // which avoids a write for every company on each start.
-                        var cnpj = Utils.FormataCnpj(x.Cnpj);
-                        if (cnpj != x.Cnpj)
+                        var cnpj = Utils.FormataCnpj(configuracao.Cnpj);
+                        if (cnpj != configuracao.Cnpj)
                         {
-                            repository.AlterarCnpj(x.Cnpj, cnpj);
+                            repository.AlterarCnpj(configuracao.Cnpj, cnpj);
                         }
 
                     }

@@ -89,10 +89,10 @@ namespace NFeModelo55Emissor.Wpf.Classes
                     throw new ArgumentException(string.Format("Configuração inválida! Cnpj: {0}.", cnpj));
                 }
 
-                string[] _imageExtensions = new string[] { ".jpg", ".png", ".bmp" };
+                string[] imageExtensions = new string[] { ".jpg", ".png", ".bmp" };
                 // The extension check ignores case, so a ".PNG" logo is kept.
                 if (!string.IsNullOrEmpty(configuracao.Logotipo)
-                 && !_imageExtensions.Contains(Path.GetExtension(configuracao.Logotipo).ToLowerInvariant()))
+                 && !imageExtensions.Contains(Path.GetExtension(configuracao.Logotipo).ToLowerInvariant()))
                 {
                     configuracao.Logotipo = "";
                 }

@@ -351,9 +351,9 @@ namespace NFeModelo55Emissor.Wpf.UserControls
                         // anything else is logged and replaced with a generic text.
                         msgErro(ex.Message);
                     }
-                    catch (Exception ex2)
+                    catch (Exception ex)
                     {
-                        Utils.Log(ex2);
+                        Utils.Log(ex);
                         msgErro("Ocorreu uma exceção ao cancelar a nota! Não foi possível acessar o serviço de envio do cancelamento.");
                     }
                 }

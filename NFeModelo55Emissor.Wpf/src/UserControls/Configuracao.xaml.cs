@@ -211,12 +211,12 @@ namespace NFeModelo55Emissor.Wpf.UserControls
         private void btnNomeCertificado_Click(object sender, RoutedEventArgs e)
         {
             this.Cursor = Cursors.AppStarting;
-            Dialogs.Certificados c = new Dialogs.Certificados();
-            c.ShowDialog();
+            Dialogs.Certificados dialog = new Dialogs.Certificados();
+            dialog.ShowDialog();
 
             // A certificate chosen from the store by name and one loaded from a file path exclude
             // each other. Picking one clears the other, and here also the file password.
-            this._config.NomeCertificado = this.tbNomeCertificado.Text = c.Certificado;
+            this._config.NomeCertificado = this.tbNomeCertificado.Text = dialog.Certificado;
 
             if (!string.IsNullOrEmpty(this._config.NomeCertificado))
             {
@@ -325,16 +325,16 @@ namespace NFeModelo55Emissor.Wpf.UserControls
             try
             {
                 SvcTecno.TecnospeedClient tecno = new SvcTecno.TecnospeedClient();
-                SvcTecno.EmailDataContract _emailConfig = tecno.GetEmailConfig();
-                this.tbEmailServidor.Text = _emailConfig.ServidorSmtp;
+                SvcTecno.EmailDataContract emailConfig = tecno.GetEmailConfig();
+                this.tbEmailServidor.Text = emailConfig.ServidorSmtp;
                 // A port of 0 is shown as an empty box; getFormEmail turns an empty box back into
                 // 0.
-                this.tbEmailPorta.Text = _emailConfig.Porta == 0 ? "" : _emailConfig.Porta.ToString();
-                this.tbEmailUsuario.Text = _emailConfig.Usuario;
-                this.tbEmailSenha.Password = _emailConfig.Senha;
-                this.tbEmailRemetente.Text = _emailConfig.EmailRemetente;
-                this.tbEmailAssunto.Text = _emailConfig.Assunto;
-                this.tbEmailMensagem.Text = _emailConfig.Mensagem;
+                this.tbEmailPorta.Text = emailConfig.Porta == 0 ? "" : emailConfig.Porta.ToString();
+                this.tbEmailUsuario.Text = emailConfig.Usuario;
+                this.tbEmailSenha.Password = emailConfig.Senha;
+                this.tbEmailRemetente.Text = emailConfig.EmailRemetente;
+                this.tbEmailAssunto.Text = emailConfig.Assunto;
+                this.tbEmailMensagem.Text = emailConfig.Mensagem;
             }
             catch
             {

@@ -154,10 +154,10 @@ namespace NFeModelo55Emissor.Wpf.UserControls
                                 {
                                     if (item.Pedido.PedidoId != Guid.Empty)
                                     {
-                                        var ig = new IntegracaoNFe(item.Pedido.PedidoId, item.Chave, item.XmlRecebido);
+                                        var integracao = new IntegracaoNFe(item.Pedido.PedidoId, item.Chave, item.XmlRecebido);
                                         // The 0# format pads the sequence to two digits: key K
                                         // with sequence 1 becomes CCeK.01.xml.
-                                        ig.EnviarXmlNFe(String.Format("CCe{0}.{1:0#}.xml", item.Chave, item.Sequencia), eAcao.CartaCorrecao);
+                                        integracao.EnviarXmlNFe(String.Format("CCe{0}.{1:0#}.xml", item.Chave, item.Sequencia), eAcao.CartaCorrecao);
                                     }
 
                                     // Skips PDF generation when a file with this name already

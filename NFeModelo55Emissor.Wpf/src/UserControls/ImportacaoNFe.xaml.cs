@@ -97,8 +97,8 @@ namespace NFeModelo55Emissor.Wpf.UserControls
 				// The cancel button is only enabled by formNFe, so _parse holds an invoice with at
 				// least one NFe here.
 				var infNFe = _parse.NFes.First().InfNFe;
-				var _edoc = new SefazClient();
-				var retorno = _edoc.CancelaNFe(Utils.GetConfiguracaoDataContract(infNFe.CNPJ), infNFe.Chave, infNFe.Protocolo, tbJustificativa.Text, 1);
+				var sefaz = new SefazClient();
+				var retorno = sefaz.CancelaNFe(Utils.GetConfiguracaoDataContract(infNFe.CNPJ), infNFe.Chave, infNFe.Protocolo, tbJustificativa.Text, 1);
 
 				if (retorno.Sucesso)
 				{
@@ -449,18 +449,18 @@ namespace NFeModelo55Emissor.Wpf.UserControls
 			nfe.AlterarNumero(tbNumero.Text);
 			nfe.AlterarSerie(tbSerie.Text);
 
-			var _edoc = new SefazClient();
-			var retorno = await _edoc.EnvioNFeAsync(Utils.GetConfiguracaoDataContract(nfe.InfNFe.CNPJ), nfe.Xml);
+			var sefaz = new SefazClient();
+			var retorno = await sefaz.EnvioNFeAsync(Utils.GetConfiguracaoDataContract(nfe.InfNFe.CNPJ), nfe.Xml);
 
 			if (!retorno.Sucesso)
 			{
-				var _notifications = new StringBuilder();
+				var notificacoes = new StringBuilder();
 
 				foreach (var key in retorno.Notificacoes.Keys)
 				{
-					_notifications.AppendLine(String.Format("{0}: {1}", key, retorno.Notificacoes[key]));
+					notificacoes.AppendLine(String.Format("{0}: {1}", key, retorno.Notificacoes[key]));
 				}
-				msgErro(_notifications.ToString());
+				msgErro(notificacoes.ToString());
 			}
 			else if (retorno.Dados.StatusLote ==  StatusLote.Rejeitado)
 			{
