@@ -97,18 +97,18 @@ namespace NFeModelo55Emissor.Wpf.Classes
         /// Only the first note of the batch is read. The returned key has its "NFe" prefix removed,
         /// so a key like "NFe3519..." becomes "3519...".
         /// </summary>
-        private void setNFe(RetornoDataContractOfLoteDataContractbCotQJJ9 evento, bool verificaDuplicidade = true) {
+        private void setNFe(RetornoDataContractOfLoteDataContractbCotQJJ9 retorno, bool verificaDuplicidade = true) {
 
-            var nota = evento.Dados.Notas.First();
+            var nota = retorno.Dados.Notas.First();
 
-            XmlRecebido = string.IsNullOrEmpty(nota.Xml) ? evento.Dados.Xml : nota.Xml;
+            XmlRecebido = string.IsNullOrEmpty(nota.Xml) ? retorno.Dados.Xml : nota.Xml;
 
             Chave = nota.Chave.Replace("NFe", "");
 
-            if (evento.Dados.StatusLote == StatusLote.Rejeitado) {
+            if (retorno.Dados.StatusLote == StatusLote.Rejeitado) {
                 StatusNota = eStatusNota.ErroLote;
-                Status = evento.Dados.StatusLote.ToString();
-                Motivo = evento.Dados.Motivo;
+                Status = retorno.Dados.StatusLote.ToString();
+                Motivo = retorno.Dados.Motivo;
             }
             else if (verificaDuplicidade && nota.Status == "539") {
                 StatusNota = eStatusNota.Recusada;

@@ -36,9 +36,9 @@ namespace NFeModelo55Emissor.Wpf.UserControls
 
 			try
 			{
-				bool.TryParse(ConfigurationManager.AppSettings["Zalvivo"], out var config);
+				bool.TryParse(ConfigurationManager.AppSettings["Zalvivo"], out var zalvivo);
 
-				btnIntegrar.Visibility = config ? Visibility.Collapsed : Visibility.Visible;
+				btnIntegrar.Visibility = zalvivo ? Visibility.Collapsed : Visibility.Visible;
 			}
 			catch (Exception e)
 			{
@@ -182,13 +182,13 @@ namespace NFeModelo55Emissor.Wpf.UserControls
 				// Strips every non-digit so the file name is built from the bare key, e.g.
 				// "NFe3519..." becomes "3519...".
 				var cChaveNFe = Regex.Replace(infNFe.Chave, @"\D", "");
-				var arqComErro = new FileInfo($@"{Path.Combine(config.DiretorioTecno, "Tecnospeed", @"XmlDestinatario", $@"{cChaveNFe}-nfe.xml")}");
+				var arqDestinatario = new FileInfo($@"{Path.Combine(config.DiretorioTecno, "Tecnospeed", @"XmlDestinatario", $@"{cChaveNFe}-nfe.xml")}");
 
 				// The XML is written only if the file is missing, so an existing file with the same
 				// key is kept as it is.
-				if (!arqComErro.Exists)
+				if (!arqDestinatario.Exists)
 				{
-					File.WriteAllText(arqComErro.FullName, _parse.Xml);
+					File.WriteAllText(arqDestinatario.FullName, _parse.Xml);
 				}
 
 				var retorno = Utils.GetSefazClient().EnvioEmailNFe(config, infNFe.Chave, infNFe.Destinatario.Email);

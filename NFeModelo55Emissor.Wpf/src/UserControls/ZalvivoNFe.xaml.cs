@@ -156,8 +156,8 @@ namespace NFeModelo55Emissor.Wpf.UserControls
                 try
                 {
                     var parse = new ParseDocumentoFiscal(envio.XmlRecebido);
-                    var zalvivonfe = new SqLiteIZalvivoNFeRepository();
-                    zalvivonfe.Set(new NFeModelo55Emissor.ClientData.Entities.ZalvivoNFe
+                    var repo = new SqLiteIZalvivoNFeRepository();
+                    repo.Set(new NFeModelo55Emissor.ClientData.Entities.ZalvivoNFe
                     {
                         Ambiente = nfe.Identificacao.Ambiente,
                         Cnpj = nfe.Emitente.CNPJ,
