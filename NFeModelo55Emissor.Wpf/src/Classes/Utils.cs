@@ -248,8 +248,7 @@ namespace NFeModelo55Emissor.Wpf.Classes
             // Formats the first run of 14 digits, so "12345678000195" becomes
             // "12.345.678/0001-95". With fewer than 14 digits the regex does not match, and the
             // bare digits are returned.
-            var cpnj = _cnpjrx.Replace(texto, "$1.$2.$3/$4-$5");
-            return cpnj;
+            return _cnpjrx.Replace(texto, "$1.$2.$3/$4-$5");
         }
 
         public static void PreencherCnpjs(this ComboBox combo)

@@ -182,7 +182,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
 				// Strips every non-digit so the file name is built from the bare key, e.g.
 				// "NFe3519..." becomes "3519...".
 				var cChaveNFe = Regex.Replace(infNFe.Chave, @"\D", "");
-				var arqDestinatario = new FileInfo($@"{Path.Combine(config.DiretorioTecno, "Tecnospeed", @"XmlDestinatario", $@"{cChaveNFe}-nfe.xml")}");
+				var arqDestinatario = new FileInfo(Path.Combine(config.DiretorioTecno, "Tecnospeed", "XmlDestinatario", $"{cChaveNFe}-nfe.xml"));
 
 				// The XML is written only if the file is missing, so an existing file with the same
 				// key is kept as it is.
