@@ -116,7 +116,7 @@ namespace NFeModelo55Emissor.Wpf.UserControls
                 var config = Utils.GetConfiguracao(cbCnpj.Text);
                 int[] filtros = getFiltro(config.FiltroSeries);
 
-                BuscaNFe buscaNFe = new BuscaNFe(cbCnpj.Text, null, new int[] { 0 }, filtros, null);
+                BuscaNFe buscaNFe = new BuscaNFe(cbCnpj.Text, null, new int[] { (int)eStatusNota.NaoEnviada }, filtros, null);
 
                 var notasFiscais = buscaNFe.Executar();
                 if (notasFiscais.Count == 0)
